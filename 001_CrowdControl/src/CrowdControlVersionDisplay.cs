@@ -2,7 +2,6 @@ using MelonLoader;
 using System;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using UnityEngine.UI;
 using Il2CppTMPro;
 
 namespace CrowdControl

@@ -8,6 +8,8 @@ using TMPro;
 using System.IO;
 using Object = UnityEngine.Object;
 
+[assembly: MelonInfo(typeof(KrFont.KrFont), KrFont.BuildInfo.Name, KrFont.BuildInfo.Version, KrFont.BuildInfo.Author, KrFont.BuildInfo.DownloadLink)]
+
 namespace KrFont;
 /// <summary>
 /// Adds a Korean TextMeshPro font as a fallback to one named Japanese font, on a delayed start, on

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using ConnectorLib.JSON;
-using Il2CppInterop.Runtime.InteropTypes.Arrays;
 using Unity.Netcode;
 using CrowdControl.Common;
 using static CrowdControl.Common.Processor;

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ConnectorLib.JSON;
-using Il2CppInterop.Runtime.InteropTypes.Arrays;
-using Il2CppInterop.Runtime;
 using Unity.Netcode;
 using UnityEngine;
 using Il2Cpp;

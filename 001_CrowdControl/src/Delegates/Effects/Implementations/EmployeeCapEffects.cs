@@ -1,17 +1,13 @@
 using System;
 using ConnectorLib.JSON;
 using Il2Cpp;
-using Il2CppCayplayUI;
 using Il2CppTMPro;
 using MelonLoader;
 using UnityEngine;
 using Unity.Netcode;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using Il2Cpp.GraphQL;
-using UnityEngine.UI;
 using Il2CppCayplayAI;
-using Il2CppSystem.Text;
 using CrowdControl;
 using CrowdControl.Delegates.Util;
 
@@ -21,7 +17,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
 	/// Start reads only the first underscore-separated word of the code, so both codes split into
 	/// three parts such as "increase", "employee", "cap".
 	/// </summary>
-	[EffectType("increase_employee_cap", "decrease_employee_cap")]
+	[Effect("increase_employee_cap", "decrease_employee_cap")]
 	public class EmployeeCapEffects : Effect
 	{
 		public EmployeeCapEffects(CrowdControlMod mod, NetworkClient client) : base(mod, client) { }

@@ -4,16 +4,12 @@ using System.Linq;
 using ConnectorLib.JSON;
 using Il2Cpp;
 using Il2CppCayplayAI;
-using Il2CppCayplayUI;
 using Il2CppTMPro;
 using MelonLoader;
 using UnityEngine;
 using Unity.Netcode;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using Il2Cpp.GraphQL;
-using UnityEngine.UI;
-using Il2CppSystem.Text;
 using CrowdControl;
 using CrowdControl.Delegates.Util;
 
@@ -23,7 +19,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
 	/// The code splits into prefix, mode and type, and only these two exact combinations are
 	/// accepted. Note the singular "customer" for random and the plural "customers" for all.
 	/// </summary>
-	[EffectType("launch_random_customer", "launch_all_customers")]
+	[Effect("launch_random_customer", "launch_all_customers")]
 	public class LaunchCustomerEffects : Effect
 	{
 		public LaunchCustomerEffects(CrowdControlMod mod, NetworkClient client) : base(mod, client) { }

@@ -4,16 +4,12 @@ using System.Linq;
 using ConnectorLib.JSON;
 using Il2Cpp;
 using Il2CppCayplayAI;
-using Il2CppCayplayUI;
 using Il2CppTMPro;
 using MelonLoader;
 using UnityEngine;
 using Unity.Netcode;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using Il2Cpp.GraphQL;
-using UnityEngine.UI;
-using Il2CppSystem.Text;
 using CrowdControl;
 using CrowdControl.Delegates.Util;
 
@@ -23,7 +19,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
 		/// Codes take the form "&lt;action&gt;_&lt;size&gt;". GetMoneyAmount maps the size to 100,
 		/// 500 or 1000.
 		/// </summary>
-		[EffectType("givemoney_small", "givemoney_medium", "givemoney_large", "takemoney_small", "takemoney_medium", "takemoney_large")]
+		[Effect("givemoney_small", "givemoney_medium", "givemoney_large", "takemoney_small", "takemoney_medium", "takemoney_large")]
 		public class MoneyEffects : Effect
 		{
 				public MoneyEffects(CrowdControlMod mod, NetworkClient client) : base(mod, client) { }

@@ -6,14 +6,13 @@ using UnityEngine;
 using Unity.Netcode;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using Il2Cpp.GraphQL;
 using System.Reflection;
 using CrowdControl;
 using CrowdControl.Delegates.Util;
 
 namespace CrowdControl.Delegates.Effects.Implementations
 {
-	[EffectType("park_open", "park_close")]
+	[Effect("park_open", "park_close")]
 	public class ParkOpenCloseEffects : Effect
 	{
 		public ParkOpenCloseEffects(CrowdControlMod mod, NetworkClient client) : base(mod, client) { }

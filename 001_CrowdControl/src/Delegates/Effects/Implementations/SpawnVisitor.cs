@@ -7,8 +7,6 @@ using CrowdControl.Delegates;
 using CrowdControl.Delegates.Effects;
 using HarmonyLib;
 using Il2Cpp;
-using Il2CppInterop.Runtime;
-using Il2CppInterop.Runtime.Injection;
 using Unity.Netcode;
 using UnityEngine;
 using Il2CppGameManager = Il2Cpp.GameManager;

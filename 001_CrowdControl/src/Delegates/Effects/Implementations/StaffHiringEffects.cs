@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 using ConnectorLib.JSON;
 using Unity.Netcode;
 using Il2CppTMPro;
-using UnityEngine.UI;
 using Il2CppCayplayAI;
 using System;
 using System.Linq;

@@ -1,0 +1,198 @@
+// Stand-in for the game's own types (Il2Cpp, Il2CppCayplayAI): plain park state with the members
+// that the mod calls, each making the real change on that state. Not the real game.
+using System;
+using Il2CppCayplayAI;
+using Il2CppSystem.Collections.Generic;
+using Unity.Netcode;
+using UnityEngine;
+
+namespace Il2Cpp
+{
+    public enum ENotificationType { Positive, Neutral, Negative }
+    public enum EGameStage { Closed, Open, PlayAreaOpen }
+    public enum MoneyChangeReason { None, Cheating }
+    public enum EItemType { None, Broom, Mop, Plunger, Sponge }
+    public enum EStaffJobType { Cleaning, Maintenance, SecurityGuard, Healer, Vendor, Restocker, Paramedic, Builder, JackOfAllTrades }
+    public enum VisitorThoughtType { Satisfied, LikesTheAttraction, DislikesTheAttraction, Rejected, LovesPoint, PhotoOpportunity, Ignored, BadPriceQuality }
+
+    public class GameManager
+    {
+        public static GameManager tos { get; set; }
+
+        public CleaningSystem CleaningSystem { get; } = new();
+        public AINetManager AINetManager { get; set; }
+        public StaffManager StaffManager { get; } = new();
+        public FinanceSystem FinanceSystem { get; } = new();
+        public AttractionManager AttractionManager { get; } = new();
+        public ResearchSystem ResearchSystem { get; } = new();
+        public NetworkVariable<int> TotalAmountOfVisitors { get; } = new();
+        public NetworkVariable<float> ParkPrestige { get; } = new(3f);
+        public NetworkVariable<EGameStage> GameStage { get; } = new(EGameStage.PlayAreaOpen);
+    }
+
+    public class AINetManager : UnityEngine.Object
+    {
+        public List<AIBrain> AIBrains { get; } = new();
+        public Transform StuckVisitorsRespawnPosition { get; set; }
+    }
+
+    public class PlayerCharacter : MonoBehaviour
+    {
+        public PlayerRagdollSystem RagdollSystem { get; } = new();
+        public InventorySystem InventorySystem { get; } = new();
+        public PlayerMovementController PlayerMovementController { get; } = new();
+        public UISystem UISystem { get; set; }
+    }
+
+    public class UISystem : UnityEngine.Object { }
+
+    public class NotificationUI : UnityEngine.Object { }
+
+    public class StaffManager
+    {
+        public int CurrentMaxStaffCapacity { get; set; } = 10;
+        public int CurrentStaffCount { get; set; }
+
+        public void FireStaff(Staff staff) { }
+    }
+
+    public class Staff
+    {
+        public string Name { get; set; } = "";
+        public EStaffJobType JobType { get; set; }
+        public string Sex { get; set; } = "None";
+        public bool NameIsFromExternalSource { get; set; }
+    }
+
+    public struct StaffStats
+    {
+        public EStaffJobType JobType { get; set; }
+    }
+
+    public class HiredStaff { }
+
+    public class StaffGenerationSettingsSO { }
+
+    public class GameSettings { }
+
+    public class VisitorSettings : UnityEngine.Object { }
+
+    public class InventorySystem
+    {
+        public int CurrentIndex { get; set; }
+        public List<InventorySlot> PlayerInventory { get; } = new();
+
+        public void SelectItem(int index) => CurrentIndex = index;
+    }
+
+    public class InventorySlot
+    {
+        public ItemSO ItemSO { get; set; }
+    }
+
+    public class ItemSO
+    {
+        public EItemType Type { get; set; }
+    }
+
+    public class AttractionInteraction : MonoBehaviour
+    {
+        public bool IsOpen { get; set; } = true;
+        public float DurabilityDropInGameHour { get; set; } = 0.01f;
+        public NetworkVariable<float> CurrentDurabilityLevel { get; } = new(1f);
+        public GameEvent OnAttractionFullyBrokenEvent { get; } = new();
+        public Building Building { get; set; }
+    }
+
+    public class AttractionInteractable : MonoBehaviour { }
+
+    public class Building { }
+
+    public class GameEvent
+    {
+        public event Action Raised;
+        public void Invoke() => Raised?.Invoke();
+    }
+
+    public class WaterSurface : UnityEngine.Object { }
+
+    public class ResearchSystem
+    {
+        public NetworkVariable<float> CurrentExperience { get; } = new();
+        public NetworkVariable<float> CurrentResearchPoints { get; } = new();
+    }
+
+    public class FinanceSystem
+    {
+        public NetworkVariable<float> CurrentMoney { get; } = new();
+
+        public void ChangeMoney(float amount, MoneyChangeReason reason) => CurrentMoney.Value += amount;
+    }
+
+    public class AttractionManager
+    {
+        public List<AttractionInteraction> ParkAttractions { get; } = new();
+    }
+
+    public class CleaningSystem
+    {
+        public List<CleanableItem> Trash { get; } = new();
+        public List<CleanableItem> Puddles { get; } = new();
+        public List<CleanableItem> Dirt { get; } = new();
+    }
+
+    public class CleanableItem : UnityEngine.Object
+    {
+        public void sjo() { }
+        public void mhf() { }
+    }
+
+    public class PlayerRagdollSystem
+    {
+        public bool RagdollEnabled { get; private set; }
+        public void cwd(Vector3 force) => RagdollEnabled = true;
+    }
+
+    public class PlayerMovementController
+    {
+        public float MoveSpeed { get; set; } = 5f;
+        public float SprintSpeed { get; set; } = 8f;
+    }
+
+    public class ThoughtsSystem
+    {
+        public void cmy(VisitorThoughtType thought) { }
+    }
+
+    public class AIRagdollSystem
+    {
+        public bool RagdollEnabled { get; set; }
+    }
+
+    public class VisitorData
+    {
+        public NetworkVariable<float> HygieneNeed { get; } = new(1f);
+    }
+
+    public class Nameplate
+    {
+        public string text { get; set; } = "";
+    }
+}
+
+namespace Il2CppCayplayAI
+{
+    using Il2Cpp;
+
+    public class AIBrain : MonoBehaviour
+    {
+        public ThoughtsSystem ThoughtsSystem { get; } = new();
+        public VisitorData Data { get; } = new();
+        public AIRagdollSystem AIRagdollSystem { get; } = new();
+        public NetworkVariable<Staff> StaffInfo { get; set; }
+        public Nameplate Nameplate { get; } = new();
+        public ulong NetworkObjectId => GetComponent<NetworkObject>()?.NetworkObjectId ?? 0;
+
+        public void EnableTempRagdollServerRpc(Vector3 force) => AIRagdollSystem.RagdollEnabled = true;
+    }
+}

@@ -1,0 +1,40 @@
+using Host;
+using UnityEngine.SceneManagement;
+using Xunit;
+using static Tests.Harness;
+
+namespace Tests;
+
+public class CoreTests
+{
+    [Fact]
+    public void ConnectsAnswersRequestsAndReportsTheGameState()
+    {
+        var game = NewPark();
+        Assert.Equal("READY", (string)Next(m => (string)m["type"] == "gameUpdate")["state"]);
+
+        Succeeded(Run("givemoney_small"));
+        Assert.Equal("Failure", (string)Run("no_such_effect")["status"]);
+
+        SceneManager.LoadScene("MainMenu");
+        Assert.Equal("UNAVAILABLE", (string)Next(m => (string)m["type"] == "gameUpdate")["state"]);
+        var money = game.FinanceSystem.CurrentMoney.Value;
+        Assert.Equal("Retry", (string)Run("givemoney_small")["status"]);
+        Assert.Equal(money, game.FinanceSystem.CurrentMoney.Value);
+    }
+
+    [Fact]
+    public void TimedEffectStopsAfterItsDurationAndTellsTheApp()
+    {
+        var game = NewPark();
+        var player = UnityEngine.Object.FindObjectOfType<Il2Cpp.PlayerCharacter>();
+        var response = Run("frozen_player", durationMs: 500);
+        Succeeded(response);
+        Assert.Equal(500L, (long)response["timeRemaining"]);
+        Assert.NotEqual(5f, player.PlayerMovementController.MoveSpeed);
+
+        var id = (uint)response["id"];
+        Next(m => (string)m["status"] == "Finished" && (uint)m["id"] == id);
+        Assert.Equal(5f, player.PlayerMovementController.MoveSpeed);
+    }
+}
