@@ -11,16 +11,17 @@ public class CoreTests
     public void ConnectsAnswersRequestsAndReportsTheGameState()
     {
         var game = NewPark();
-        Assert.Equal("READY", (string)Next(m => (string)m["type"] == "gameUpdate")["state"]);
-
-        Succeeded(Run("givemoney_small"));
-        Assert.Equal("Failure", (string)Run("no_such_effect")["status"]);
-
         SceneManager.LoadScene("MainMenu");
         Assert.Equal("UNAVAILABLE", (string)Next(m => (string)m["type"] == "gameUpdate")["state"]);
         var money = game.FinanceSystem.CurrentMoney.Value;
         Assert.Equal("Retry", (string)Run("givemoney_small")["status"]);
         Assert.Equal(money, game.FinanceSystem.CurrentMoney.Value);
+
+        SceneManager.LoadScene("Park");
+        Assert.Equal("READY", (string)Next(m => (string)m["type"] == "gameUpdate")["state"]);
+        Succeeded(Run("givemoney_small"));
+        Assert.Equal(money + 100, game.FinanceSystem.CurrentMoney.Value);
+        Assert.Equal("Failure", (string)Run("no_such_effect")["status"]);
     }
 
     [Fact]

@@ -15,12 +15,17 @@ public static class Park
     {
         foreach (var old in Object.FindObjectsOfType<Object>()) Object.Destroy(old);
 
-        var game = new GameManager { AINetManager = new AINetManager { name = "AINetManager" } };
+        var spawns = new[] { Point("Spawn North", new Vector3(0, 0, 40)), Point("Spawn South", new Vector3(0, 0, -40)) };
+        var game = new GameManager { AINetManager = new AINetManager(spawns) { name = "AINetManager" } };
+        game.AINetManager.StuckVisitorsRespawnPosition = Point("Stuck Respawn", new Vector3(100, 0, 0));
         GameManager.tos = game;
         game.FinanceSystem.CurrentMoney.Value = 1000f;
 
         var player = new GameObject("Player").AddComponent<PlayerCharacter>();
+        PlayerCharacter.LocalPlayer = player;
         player.UISystem = new UISystem { name = "UISystem" };
+        foreach (var item in new[] { EItemType.Broom, EItemType.Mop, EItemType.None })
+            player.InventorySystem.PlayerInventory.Add(new InventorySlot { ItemSO = item == EItemType.None ? null : new ItemSO { Type = item } });
 
         for (int i = 0; i < 3; i++) AddVisitor(game, $"Visitor {i + 1}", new Vector3(i * 2, 0, 10));
 
@@ -34,6 +39,13 @@ public static class Park
         new GameObject("Credits_Codes").AddComponent<TextMeshProUGUI>();
         new TMP_FontAsset { name = "NotoSerifCJKjp-Regular Large v3 SDF" };
         return game;
+    }
+
+    private static Transform Point(string name, Vector3 position)
+    {
+        var point = new GameObject(name).transform;
+        point.position = position;
+        return point;
     }
 
     public static AIBrain AddVisitor(GameManager game, string name, Vector3 position)
@@ -50,6 +62,9 @@ public static class Park
     {
         var game = GameManager.tos;
         if (game == null) return "no park";
-        return $"money {game.FinanceSystem.CurrentMoney.Value:0} | visitors {game.AINetManager.AIBrains.Count} | stage {game.GameStage.Value} | stars {game.ParkPrestige.Value:0.#}";
+        var player = PlayerCharacter.LocalPlayer;
+        var items = player.InventorySystem.PlayerInventory.Where(s => s.ItemSO != null).Select(s => s.ItemSO.Type);
+        return $"player at {player.transform.position} ragdoll {player.RagdollSystem.RagdollEnabled} speed {player.PlayerMovementController.MoveSpeed} items [{string.Join(", ", items)}]"
+            + $" | money {game.FinanceSystem.CurrentMoney.Value:0} | visitors {game.AINetManager.AIBrains.Count} | stage {game.GameStage.Value} | stars {game.ParkPrestige.Value:0.#}";
     }
 }

@@ -32,19 +32,40 @@ namespace Il2Cpp
 
     public class AINetManager : UnityEngine.Object
     {
+        private System.Collections.Generic.List<Transform> VisitorSpawnPositions;
+
+        public AINetManager(params Transform[] visitorSpawnPositions)
+        {
+            VisitorSpawnPositions = new(visitorSpawnPositions);
+        }
+
         public List<AIBrain> AIBrains { get; } = new();
         public Transform StuckVisitorsRespawnPosition { get; set; }
     }
 
     public class PlayerCharacter : MonoBehaviour
     {
+        public static PlayerCharacter LocalPlayer { get; set; }
+
         public PlayerRagdollSystem RagdollSystem { get; } = new();
         public InventorySystem InventorySystem { get; } = new();
         public PlayerMovementController PlayerMovementController { get; } = new();
         public UISystem UISystem { get; set; }
+
+        public void EnableTempRagdollServerRpc(Vector3 force) => RagdollSystem.cwd(force);
     }
 
-    public class UISystem : UnityEngine.Object { }
+    /// <summary>Keeps every notification it shows and prints it as the game's UI line.</summary>
+    public class UISystem : UnityEngine.Object
+    {
+        public System.Collections.Generic.List<(string message, ENotificationType type)> Notifications { get; } = new();
+
+        public void ees(string message, ENotificationType type, float duration)
+        {
+            Notifications.Add((message, type));
+            Console.WriteLine($"[UI {type}] {message}");
+        }
+    }
 
     public class NotificationUI : UnityEngine.Object { }
 
@@ -83,6 +104,9 @@ namespace Il2Cpp
         public List<InventorySlot> PlayerInventory { get; } = new();
 
         public void SelectItem(int index) => CurrentIndex = index;
+
+        /// <summary>Drops the item in the slot: the slot is left empty.</summary>
+        public void dwu(bool sync, int slotIndex) => PlayerInventory[slotIndex].ItemSO = null;
     }
 
     public class InventorySlot
@@ -150,7 +174,10 @@ namespace Il2Cpp
     public class PlayerRagdollSystem
     {
         public bool RagdollEnabled { get; private set; }
-        public void cwd(Vector3 force) => RagdollEnabled = true;
+        public Vector3 LastForce { get; private set; }
+
+        public void cwd(Vector3 force) { RagdollEnabled = true; LastForce = force; }
+        public void cbv() => RagdollEnabled = false;
     }
 
     public class PlayerMovementController
