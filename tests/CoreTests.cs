@@ -12,13 +12,13 @@ public class CoreTests
     {
         var game = NewPark();
         SceneManager.LoadScene("MainMenu");
-        Assert.Equal("UNAVAILABLE", (string)Next(m => (string)m["type"] == "gameUpdate")["state"]);
+        Next(m => (string)m["type"] == "gameUpdate" && (string)m["state"] == "UNAVAILABLE");
         var money = game.FinanceSystem.CurrentMoney.Value;
         Assert.Equal("Retry", (string)Run("givemoney_small")["status"]);
         Assert.Equal(money, game.FinanceSystem.CurrentMoney.Value);
 
         SceneManager.LoadScene("Park");
-        Assert.Equal("READY", (string)Next(m => (string)m["type"] == "gameUpdate")["state"]);
+        Next(m => (string)m["type"] == "gameUpdate" && (string)m["state"] == "READY");
         Succeeded(Run("givemoney_small"));
         Assert.Equal(money + 100, game.FinanceSystem.CurrentMoney.Value);
         Assert.Equal("Failure", (string)Run("no_such_effect")["status"]);

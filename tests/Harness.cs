@@ -35,6 +35,7 @@ public static class Harness
         Loader.NewPark();
         SceneManager.LoadScene(scene);
         Loader.Frames(1);
+        while (App.Received.TryTake(out _)) { }
         return GameManager.tos;
     }
 

@@ -36,6 +36,11 @@ public static class Park
             game.AttractionManager.ParkAttractions.Add(attraction);
         }
 
+        game.ResearchSystem.CurrentExperience.Value = 150f;
+        game.ResearchSystem.CurrentResearchPoints.Value = 2f;
+        new WaterSurface { name = "Wave Pool" };
+        new WaterSurface { name = "Kids Pool" };
+
         new GameObject("Credits_Codes").AddComponent<TextMeshProUGUI>();
         new TMP_FontAsset { name = "NotoSerifCJKjp-Regular Large v3 SDF" };
         return game;
@@ -64,7 +69,11 @@ public static class Park
         if (game == null) return "no park";
         var player = PlayerCharacter.LocalPlayer;
         var items = player.InventorySystem.PlayerInventory.Where(s => s.ItemSO != null).Select(s => s.ItemSO.Type);
+        var pools = Object.FindObjectsOfType<WaterSurface>().Select(w => $"{w.name} {w.Contamination:0}");
+        var attractions = game.AttractionManager.ParkAttractions.ToArray().Select(a => $"{a.name} {(a.IsOpen ? "open" : "closed")}");
         return $"player at {player.transform.position} ragdoll {player.RagdollSystem.RagdollEnabled} speed {player.PlayerMovementController.MoveSpeed} items [{string.Join(", ", items)}]"
-            + $" | money {game.FinanceSystem.CurrentMoney.Value:0} | visitors {game.AINetManager.AIBrains.Count} | stage {game.GameStage.Value} | stars {game.ParkPrestige.Value:0.#}";
+            + $" | money {game.FinanceSystem.CurrentMoney.Value:0} | visitors {game.AINetManager.AIBrains.Count} | stage {game.GameStage.Value} | stars {game.ParkPrestige.Value:0.#}"
+            + $" | xp {game.ResearchSystem.CurrentExperience.Value:0} rp {game.ResearchSystem.CurrentResearchPoints.Value:0}"
+            + $" | staff cap {game.StaffManager.CurrentMaxStaffCapacity} | pools [{string.Join(", ", pools)}] | attractions [{string.Join(", ", attractions)}]";
     }
 }

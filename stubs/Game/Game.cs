@@ -28,6 +28,14 @@ namespace Il2Cpp
         public NetworkVariable<int> TotalAmountOfVisitors { get; } = new();
         public NetworkVariable<float> ParkPrestige { get; } = new(3f);
         public NetworkVariable<EGameStage> GameStage { get; } = new(EGameStage.PlayAreaOpen);
+        public NetworkVariable<int> CurrentParkPlotLevel { get; } = new(1);
+
+        /// <summary>Moves the park to the stage; closing closes every attraction, opening opens them.</summary>
+        public void SetGameStage(EGameStage stage)
+        {
+            GameStage.Value = stage;
+            foreach (var attraction in AttractionManager.ParkAttractions) attraction.IsOpen = stage != EGameStage.Closed;
+        }
     }
 
     public class AINetManager : UnityEngine.Object
@@ -41,6 +49,13 @@ namespace Il2Cpp
 
         public List<AIBrain> AIBrains { get; } = new();
         public Transform StuckVisitorsRespawnPosition { get; set; }
+
+        /// <summary>Clears all visitors from the park.</summary>
+        private void eoo()
+        {
+            foreach (var visitor in AIBrains.ToArray()) Destroy(visitor.gameObject);
+            AIBrains.Clear();
+        }
     }
 
     public class PlayerCharacter : MonoBehaviour
@@ -138,12 +153,29 @@ namespace Il2Cpp
         public void Invoke() => Raised?.Invoke();
     }
 
-    public class WaterSurface : UnityEngine.Object { }
+    public class WaterSurface : UnityEngine.Object
+    {
+        /// <summary>0 (clean) to 100.</summary>
+        public float Contamination { get; private set; }
+
+        public void AddContamination(float amount) => Contamination = Math.Clamp(Contamination + amount, 0f, 100f);
+    }
 
     public class ResearchSystem
     {
         public NetworkVariable<float> CurrentExperience { get; } = new();
         public NetworkVariable<float> CurrentResearchPoints { get; } = new();
+
+        /// <summary>Adds experience; a loss below zero is paid with research points worth 100 each.</summary>
+        public void ebj(float amount)
+        {
+            CurrentExperience.Value += amount;
+            while (CurrentExperience.Value < 0 && CurrentResearchPoints.Value >= 1)
+            {
+                CurrentResearchPoints.Value -= 1;
+                CurrentExperience.Value += 100;
+            }
+        }
     }
 
     public class FinanceSystem
