@@ -36,6 +36,11 @@ public static class Park
             game.AttractionManager.ParkAttractions.Add(attraction);
         }
 
+        GameSettings.yil = new VisitorSettings { name = "VisitorSettings" };
+        var cleaning = game.CleaningSystem;
+        foreach (var (list, name, count) in new[] { (cleaning.Trash, "Trash", 3), (cleaning.Puddles, "Puddle", 2), (cleaning.Dirt, "Dirt", 2) })
+            for (int i = 0; i < count; i++) new CleanableItem(list) { name = $"{name} {i + 1}" };
+
         game.ResearchSystem.CurrentExperience.Value = 150f;
         game.ResearchSystem.CurrentResearchPoints.Value = 2f;
         new WaterSurface { name = "Wave Pool" };
@@ -55,11 +60,9 @@ public static class Park
 
     public static AIBrain AddVisitor(GameManager game, string name, Vector3 position)
     {
-        var go = new GameObject(name);
-        go.transform.position = position;
-        go.AddComponent<NetworkObject>();
-        var brain = go.AddComponent<AIBrain>();
-        game.AINetManager.AIBrains.Add(brain);
+        var brain = game.AINetManager.ens(position, null);
+        brain.name = name;
+        brain.Nameplate.text = name;
         return brain;
     }
 
@@ -71,9 +74,11 @@ public static class Park
         var items = player.InventorySystem.PlayerInventory.Where(s => s.ItemSO != null).Select(s => s.ItemSO.Type);
         var pools = Object.FindObjectsOfType<WaterSurface>().Select(w => $"{w.name} {w.Contamination:0}");
         var attractions = game.AttractionManager.ParkAttractions.ToArray().Select(a => $"{a.name} {(a.IsOpen ? "open" : "closed")}");
+        var visitors = game.AINetManager.AIBrains.ToArray().Select(v => v.Nameplate.text + (v.AIRagdollSystem.RagdollEnabled ? " (ragdoll)" : ""));
         return $"player at {player.transform.position} ragdoll {player.RagdollSystem.RagdollEnabled} speed {player.PlayerMovementController.MoveSpeed} items [{string.Join(", ", items)}]"
-            + $" | money {game.FinanceSystem.CurrentMoney.Value:0} | visitors {game.AINetManager.AIBrains.Count} | stage {game.GameStage.Value} | stars {game.ParkPrestige.Value:0.#}"
+            + $" | money {game.FinanceSystem.CurrentMoney.Value:0} | visitors [{string.Join(", ", visitors)}] total {game.TotalAmountOfVisitors.Value} | stage {game.GameStage.Value} | stars {game.ParkPrestige.Value:0.#}"
             + $" | xp {game.ResearchSystem.CurrentExperience.Value:0} rp {game.ResearchSystem.CurrentResearchPoints.Value:0}"
+            + $" | trash {game.CleaningSystem.Trash.Count} puddles {game.CleaningSystem.Puddles.Count} dirt {game.CleaningSystem.Dirt.Count}"
             + $" | staff cap {game.StaffManager.CurrentMaxStaffCapacity} | pools [{string.Join(", ", pools)}] | attractions [{string.Join(", ", attractions)}]";
     }
 }

@@ -50,6 +50,17 @@ namespace Il2Cpp
         public List<AIBrain> AIBrains { get; } = new();
         public Transform StuckVisitorsRespawnPosition { get; set; }
 
+        /// <summary>Spawns a visitor at the position and adds it to the park's brains.</summary>
+        public AIBrain ens(Vector3 position, AIStatsSO stats)
+        {
+            var go = new GameObject("Visitor");
+            go.transform.position = position;
+            go.AddComponent<NetworkObject>();
+            var brain = go.AddComponent<AIBrain>();
+            AIBrains.Add(brain);
+            return brain;
+        }
+
         /// <summary>Clears all visitors from the park.</summary>
         private void eoo()
         {
@@ -109,9 +120,17 @@ namespace Il2Cpp
 
     public class StaffGenerationSettingsSO { }
 
-    public class GameSettings { }
+    public class GameSettings
+    {
+        public static VisitorSettings yil { get; set; }
+    }
 
-    public class VisitorSettings : UnityEngine.Object { }
+    public class VisitorSettings : UnityEngine.Object
+    {
+        public AIStatsSO yla { get; set; } = new();
+    }
+
+    public class AIStatsSO { }
 
     public class InventorySystem
     {
@@ -197,10 +216,26 @@ namespace Il2Cpp
         public List<CleanableItem> Dirt { get; } = new();
     }
 
+    /// <summary>A mess on the ground, kept in one of the cleaning system's lists until cleaned.</summary>
     public class CleanableItem : UnityEngine.Object
     {
-        public void sjo() { }
-        public void mhf() { }
+        private readonly List<CleanableItem> owner;
+
+        public CleanableItem(List<CleanableItem> owner)
+        {
+            this.owner = owner;
+            owner.Add(this);
+        }
+
+        public bool Cleaned { get; private set; }
+
+        public void sjo() => Cleaned = true;
+
+        public void mhf()
+        {
+            owner.Remove(this);
+            Destroy(this);
+        }
     }
 
     public class PlayerRagdollSystem
@@ -220,17 +255,34 @@ namespace Il2Cpp
 
     public class ThoughtsSystem
     {
-        public void cmy(VisitorThoughtType thought) { }
+        public System.Collections.Generic.List<VisitorThoughtType> Thoughts { get; } = new();
+
+        public void cmy(VisitorThoughtType thought) => Thoughts.Add(thought);
     }
 
     public class AIRagdollSystem
     {
-        public bool RagdollEnabled { get; set; }
+        public bool RagdollEnabled { get; private set; }
+        public Vector3 Force { get; private set; }
+
+        public void Enable(Vector3 force) { RagdollEnabled = true; Force = force; }
     }
 
     public class VisitorData
     {
         public NetworkVariable<float> HygieneNeed { get; } = new(1f);
+        public NetworkVariable<bool> _DoesHaveTicket { get; } = new();
+        public NetworkVariable<bool> _DoesHaveClothes { get; } = new(true);
+        public bool BodyLayered { get; private set; }
+
+        public void beck(bool layered) => BodyLayered = layered;
+    }
+
+    public class CharacterCustomiserUtility
+    {
+        public Color? Tint { get; private set; }
+
+        public void fny(bool tinted, Color color) => Tint = tinted ? color : null;
     }
 
     public class Nameplate
@@ -250,8 +302,9 @@ namespace Il2CppCayplayAI
         public AIRagdollSystem AIRagdollSystem { get; } = new();
         public NetworkVariable<Staff> StaffInfo { get; set; }
         public Nameplate Nameplate { get; } = new();
+        public CharacterCustomiserUtility CharacterCustomiserUtility { get; } = new();
         public ulong NetworkObjectId => GetComponent<NetworkObject>()?.NetworkObjectId ?? 0;
 
-        public void EnableTempRagdollServerRpc(Vector3 force) => AIRagdollSystem.RagdollEnabled = true;
+        public void EnableTempRagdollServerRpc(Vector3 force) => AIRagdollSystem.Enable(force);
     }
 }

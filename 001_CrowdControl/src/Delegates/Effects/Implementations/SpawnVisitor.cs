@@ -269,8 +269,18 @@ namespace CrowdControl.Delegates.Effects.Implementations
                             break;
                         }
                     case "sneak":
-                        // Succeeds without spawning anything and shows no notification.
-                        break;
+                        {
+                            // A visitor without a ticket, not counted in the park's total.
+                            object? sneaker = TrySpawnVisitorBrain(aiNet, spawnPos, stats);
+                            if (sneaker == null)
+                            {
+                                return EffectResponse.Failure(request.ID, "Unable to spawn visitor.");
+                            }
+
+                            TrySetVisitorName(sneaker, viewerName);
+                            NotificationHelper.ShowVisitorSpawned(request, "Sneaky Visitor");
+                            break;
+                        }
                 }
 
                 // Only unrecognised suffixes reach this, and they have already run the paid
