@@ -29,10 +29,12 @@ public static class Park
 
         for (int i = 0; i < 3; i++) AddVisitor(game, $"Visitor {i + 1}", new Vector3(i * 2, 0, 10));
 
-        foreach (var name in new[] { "Roller Coaster", "Water Slide" })
+        foreach (var (name, wear) in new[] { ("Attraction_RollerCoaster(Clone)", 0.01f), ("Attraction_WaterSlide 2(Clone)", 0.02f), ("Attraction_Fountain(Clone)", 0f) })
         {
             var attraction = new GameObject(name).AddComponent<AttractionInteraction>();
+            attraction.DurabilityDropInGameHour = wear;
             attraction.gameObject.AddComponent<NetworkObject>();
+            attraction.gameObject.AddComponent<AttractionInteractable>();
             game.AttractionManager.ParkAttractions.Add(attraction);
         }
 
@@ -73,7 +75,7 @@ public static class Park
         var player = PlayerCharacter.LocalPlayer;
         var items = player.InventorySystem.PlayerInventory.Where(s => s.ItemSO != null).Select(s => s.ItemSO.Type);
         var pools = Object.FindObjectsOfType<WaterSurface>().Select(w => $"{w.name} {w.Contamination:0}");
-        var attractions = game.AttractionManager.ParkAttractions.ToArray().Select(a => $"{a.name} {(a.IsOpen ? "open" : "closed")}");
+        var attractions = game.AttractionManager.ParkAttractions.ToArray().Select(a => $"{a.name} {(a.IsOpen ? "open" : "closed")} {a.CurrentDurabilityLevel.Value:0.##}");
         var visitors = game.AINetManager.AIBrains.ToArray().Select(v => v.Nameplate.text + (v.AIRagdollSystem.RagdollEnabled ? " (ragdoll)" : ""));
         return $"player at {player.transform.position} ragdoll {player.RagdollSystem.RagdollEnabled} speed {player.PlayerMovementController.MoveSpeed} items [{string.Join(", ", items)}]"
             + $" | money {game.FinanceSystem.CurrentMoney.Value:0} | visitors [{string.Join(", ", visitors)}] total {game.TotalAmountOfVisitors.Value} | stage {game.GameStage.Value} | stars {game.ParkPrestige.Value:0.#}"

@@ -162,7 +162,12 @@ namespace Il2Cpp
         public Building Building { get; set; }
     }
 
-    public class AttractionInteractable : MonoBehaviour { }
+    public class AttractionInteractable : MonoBehaviour
+    {
+        public bool ShowsBroken { get; private set; }
+
+        public void UpdateVisualState() => ShowsBroken = GetComponent<AttractionInteraction>().CurrentDurabilityLevel.Value <= 0f;
+    }
 
     public class Building { }
 
