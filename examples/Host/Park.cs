@@ -39,6 +39,9 @@ public static class Park
         }
 
         GameSettings.yil = new VisitorSettings { name = "VisitorSettings" };
+        GameSettings.yis = new GameSettings();
+        foreach (var (name, job) in new[] { ("Sam", EStaffJobType.Cleaning), ("Max", EStaffJobType.Maintenance) })
+            game.StaffManager.HireStaff_Rpc(new Staff { Name = name, JobType = job });
         var cleaning = game.CleaningSystem;
         foreach (var (list, name, count) in new[] { (cleaning.Trash, "Trash", 3), (cleaning.Puddles, "Puddle", 2), (cleaning.Dirt, "Dirt", 2) })
             for (int i = 0; i < count; i++) new CleanableItem(list) { name = $"{name} {i + 1}" };
@@ -81,6 +84,6 @@ public static class Park
             + $" | money {game.FinanceSystem.CurrentMoney.Value:0} | visitors [{string.Join(", ", visitors)}] total {game.TotalAmountOfVisitors.Value} | stage {game.GameStage.Value} | stars {game.ParkPrestige.Value:0.#}"
             + $" | xp {game.ResearchSystem.CurrentExperience.Value:0} rp {game.ResearchSystem.CurrentResearchPoints.Value:0}"
             + $" | trash {game.CleaningSystem.Trash.Count} puddles {game.CleaningSystem.Puddles.Count} dirt {game.CleaningSystem.Dirt.Count}"
-            + $" | staff cap {game.StaffManager.CurrentMaxStaffCapacity} | pools [{string.Join(", ", pools)}] | attractions [{string.Join(", ", attractions)}]";
+            + $" | staff [{string.Join(", ", game.AINetManager.eon().Select(h => $"{h.Name} ({h.StaffData.JobType})"))}] cap {game.StaffManager.CurrentMaxStaffCapacity} | pools [{string.Join(", ", pools)}] | attractions [{string.Join(", ", attractions)}]";
     }
 }

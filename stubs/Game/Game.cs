@@ -47,8 +47,14 @@ namespace Il2Cpp
             VisitorSpawnPositions = new(visitorSpawnPositions);
         }
 
+        private readonly System.Collections.Generic.List<HiredStaff> hiredStaff = new();
+
         public List<AIBrain> AIBrains { get; } = new();
+        public List<AIBrain> baql { get; } = new();
         public Transform StuckVisitorsRespawnPosition { get; set; }
+
+        /// <summary>The hired-staff list.</summary>
+        public System.Collections.Generic.List<HiredStaff> eon() => hiredStaff;
 
         /// <summary>Spawns a visitor at the position and adds it to the park's brains.</summary>
         public AIBrain ens(Vector3 position, AIStatsSO stats)
@@ -98,15 +104,38 @@ namespace Il2Cpp
     public class StaffManager
     {
         public int CurrentMaxStaffCapacity { get; set; } = 10;
-        public int CurrentStaffCount { get; set; }
+        public int CurrentStaffCount => GameManager.tos.AINetManager.eon().Count;
 
-        public void FireStaff(Staff staff) { }
+        /// <summary>The staff member joins the park: its brain is spawned and it is listed as hired.</summary>
+        public void HireStaff_Rpc(Staff staff)
+        {
+            var aiNet = GameManager.tos.AINetManager;
+            var go = new GameObject(staff.Name);
+            go.AddComponent<NetworkObject>();
+            var brain = go.AddComponent<AIBrain>();
+            brain.StaffInfo = new NetworkVariable<Staff>(staff);
+            brain.Nameplate.text = staff.Name;
+            aiNet.baql.Add(brain);
+            aiNet.eon().Add(new HiredStaff(staff, brain));
+        }
+
+        /// <summary>The staff member leaves the park.</summary>
+        public void FireStaff(Staff staff)
+        {
+            var aiNet = GameManager.tos.AINetManager;
+            var entry = aiNet.eon().Find(h => h.StaffData == staff);
+            if (entry == null) return;
+            aiNet.eon().Remove(entry);
+            aiNet.baql.Remove(entry.Brain);
+            UnityEngine.Object.Destroy(entry.Brain.gameObject);
+        }
     }
 
     public class Staff
     {
         public string Name { get; set; } = "";
         public EStaffJobType JobType { get; set; }
+        public StaffStats Stats { get; set; }
         public string Sex { get; set; } = "None";
         public bool NameIsFromExternalSource { get; set; }
     }
@@ -116,13 +145,31 @@ namespace Il2Cpp
         public EStaffJobType JobType { get; set; }
     }
 
-    public class HiredStaff { }
+    /// <summary>An entry of the park's hired-staff list.</summary>
+    public class HiredStaff
+    {
+        public HiredStaff(Staff staff, AIBrain brain) { StaffData = staff; Brain = brain; }
 
-    public class StaffGenerationSettingsSO { }
+        public Staff StaffData { get; }
+        public AIBrain Brain { get; }
+        public string Name => StaffData.Name;
+    }
+
+    public class StaffGenerationSettingsSO
+    {
+        public StaffStats eiw(EStaffJobType jobType) => new() { JobType = jobType };
+
+        /// <summary>A new staff member of the job, with the given stats or the job's default ones.</summary>
+        public Staff eje(EStaffJobType jobType, Il2CppSystem.Nullable<StaffStats> stats, bool generateName) =>
+            new() { JobType = jobType, Stats = stats?.Value ?? eiw(jobType), Name = generateName ? $"{jobType} worker" : "" };
+    }
 
     public class GameSettings
     {
         public static VisitorSettings yil { get; set; }
+        public static GameSettings yis { get; set; }
+
+        public StaffGenerationSettingsSO StaffGenerationSettings { get; } = new();
     }
 
     public class VisitorSettings : UnityEngine.Object

@@ -170,6 +170,30 @@ namespace CrowdControl.Delegates.Effects.Implementations
                             NotificationHelper.ShowStaffHired(request, "Restocker");
                         }
                         break;
+                    case "hire_builder":
+                        hiredStaff = CreateNewStaff(EStaffJobType.Builder, viewerName);
+                        if (hiredStaff != null)
+                        {
+                            CrowdControlMod.Instance.Logger.Msg("Hired new builder: " + hiredStaff.StaffInfo.Value.Name);
+                            NotificationHelper.ShowStaffHired(request, "Builder");
+                        }
+                        else if (_hireQueued)
+                        {
+                            NotificationHelper.ShowStaffHired(request, "Builder");
+                        }
+                        break;
+                    case "hire_jack_of_all_trades":
+                        hiredStaff = CreateNewStaff(EStaffJobType.JackOfAllTrades, viewerName);
+                        if (hiredStaff != null)
+                        {
+                            CrowdControlMod.Instance.Logger.Msg("Hired new jack of all trades: " + hiredStaff.StaffInfo.Value.Name);
+                            NotificationHelper.ShowStaffHired(request, "Jack Of All Trades");
+                        }
+                        else if (_hireQueued)
+                        {
+                            NotificationHelper.ShowStaffHired(request, "Jack Of All Trades");
+                        }
+                        break;
                     case "hire_paramedic":
                         // This case differs from the others: the paramedic notification is shown
                         // on every path, including when CreateNewStaff returned null and nothing
@@ -199,9 +223,8 @@ namespace CrowdControl.Delegates.Effects.Implementations
                         }
                         break;
                     case "hire_random":
-                        // Pool for hire_random. Builder is reachable here even though it is not
-                        // matched by a case of its own in this switch. Each entry has the same
-                        // chance, so with eight entries each job type is picked one time in eight.
+                        // Pool for hire_random. Each entry has the same chance, so with eight
+                        // entries each job type is picked one time in eight.
                         var availableJobTypes = new[] {
                             EStaffJobType.Cleaning,
                             EStaffJobType.Maintenance,
@@ -300,6 +323,22 @@ namespace CrowdControl.Delegates.Effects.Implementations
                     // Re-reads the manager through a null-conditional. Start has already returned
                     // a failure earlier when StaffManager is null, so this check only repeats that
                     // guard.
+                    case "fire_builder":
+                        AIBrain? builderToFire = GetRandomStaffMemberOfJob(EStaffJobType.Builder);
+                        if (builderToFire == null)
+                        {
+                            return EffectResponse.Failure(request.ID, "No builder staff members to fire.");
+                        }
+                        FireStaffMember(builderToFire);
+                        break;
+                    case "fire_jack_of_all_trades":
+                        AIBrain? jackToFire = GetRandomStaffMemberOfJob(EStaffJobType.JackOfAllTrades);
+                        if (jackToFire == null)
+                        {
+                            return EffectResponse.Failure(request.ID, "No jack of all trades staff members to fire.");
+                        }
+                        FireStaffMember(jackToFire);
+                        break;
                     case "increase_staff_capacity":
                         var staffMgrInc = gameManager?.StaffManager;
                         if (staffMgrInc == null)
