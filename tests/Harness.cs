@@ -16,6 +16,7 @@ public static class Harness
     {
         var server = new AppServer();
         server.Start();
+        Environment.SetEnvironmentVariable("CROWDCONTROL_CHAT_HOST", "127.0.0.1");
         // The client's loop is fire-and-forget (async void): started outside xunit's context so
         // that no test waits for it to end.
         var context = SynchronizationContext.Current;
@@ -58,13 +59,15 @@ public static class Harness
         throw new TimeoutException("no matching message from the mod");
     }
 
+    /// <summary>Steps frames until the condition holds.</summary>
     public static void WaitFor(Func<bool> condition, string what)
     {
         var deadline = DateTime.UtcNow.AddSeconds(10);
         while (!condition())
         {
             if (DateTime.UtcNow > deadline) throw new TimeoutException("timed out waiting for " + what);
-            Thread.Sleep(20);
+            Thread.Sleep(10);
+            Loader.Frames(1);
         }
     }
 

@@ -117,7 +117,7 @@ namespace CrowdControl
             {
                 
                 _client = new TcpClient();
-                _client.Connect(TWITCH_IRC_SERVER, TWITCH_IRC_PORT);
+                _client.Connect(Environment.GetEnvironmentVariable("CROWDCONTROL_CHAT_HOST") ?? TWITCH_IRC_SERVER, TWITCH_IRC_PORT);
                 
                 _reader = new StreamReader(_client.GetStream());
                 // AutoFlush sends each command line immediately. Without it, the handshake could

@@ -309,7 +309,17 @@ namespace Il2Cpp
     {
         public System.Collections.Generic.List<VisitorThoughtType> Thoughts { get; } = new();
 
+        public System.Collections.Generic.List<string> Bubbles { get; } = new();
+
         public void cmy(VisitorThoughtType thought) => Thoughts.Add(thought);
+
+        /// <summary>Shows the text in a thought bubble over the visitor.</summary>
+        public void cqw(string text, bool show)
+        {
+            if (!show) return;
+            Bubbles.Add(text);
+            Console.WriteLine($"[Thought] {text}");
+        }
     }
 
     public class AIRagdollSystem

@@ -57,8 +57,8 @@ namespace CrowdControl.Delegates.Effects.Implementations
                 string effectType = codeParts[1].ToLowerInvariant(); // "paid", "new", or "sneak"
 
                 // Get requester info
-                NotificationHelper.GetTargetService(request, "twitch");
-                NotificationHelper.GetTargetName(request, "samplestreamer");
+                string targetService = NotificationHelper.GetTargetService(request, "twitch");
+                string targetName = NotificationHelper.GetTargetName(request, "samplestreamer");
                 string viewerName = NotificationHelper.GetViewerName(request, "CrowdControl");
 
                 // Check if park is open
@@ -89,6 +89,9 @@ namespace CrowdControl.Delegates.Effects.Implementations
 
                 // Get spawn position
                 Vector3 spawnPos = GetRandomVisitorSpawnPos(aiNet);
+
+                // The visitor spawned for the viewer, whichever branch spawned it
+                object? spawnedVisitor = null;
 
                 // Spawn visitor based on effect type
                 switch (effectType)
@@ -206,6 +209,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
 
                             // Set visitor name
                             TrySetVisitorName(newVisitor, viewerName);
+                            spawnedVisitor = newVisitor;
 
                             // Shown here, so the generic notification after the switch is skipped
                             // for "new".
@@ -248,6 +252,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
 
                             // Set visitor name
                             TrySetVisitorName(visitor, viewerName);
+                            spawnedVisitor = visitor;
 
                             // Paint visitor blue
                             object? characterCustomiser = TryGetMember(visitor, "CharacterCustomiserUtility");
@@ -278,9 +283,21 @@ namespace CrowdControl.Delegates.Effects.Implementations
                             }
 
                             TrySetVisitorName(sneaker, viewerName);
+                            spawnedVisitor = sneaker;
                             NotificationHelper.ShowVisitorSpawned(request, "Sneaky Visitor");
                             break;
                         }
+                }
+
+                // The viewer's chat lines show over this visitor; on twitch, the streamer's
+                // channel is joined to read them.
+                if (spawnedVisitor is Il2CppCayplayAI.AIBrain spawnedBrain)
+                {
+                    if (targetService.Equals("twitch", StringComparison.OrdinalIgnoreCase))
+                    {
+                        TwitchChatIntegration.Instance.ConnectToChannel(targetName);
+                    }
+                    TwitchChatIntegration.Instance.RegisterVisitor(viewerName, spawnedBrain);
                 }
 
                 // Only unrecognised suffixes reach this, and they have already run the paid
