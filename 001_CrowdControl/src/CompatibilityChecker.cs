@@ -214,8 +214,8 @@ namespace CrowdControl
                     return "Game assembly not found";
                 }
                 
-                // A bare name finds only a GameManager declared outside any namespace.
-                var gameManagerType = gameAssembly.GetType("GameManager");
+                // The game's types live in the Il2Cpp namespace, so the full name is needed.
+                var gameManagerType = gameAssembly.GetType("Il2Cpp.GameManager");
                 if (gameManagerType == null)
                 {
                     return "GameManager type not found";
