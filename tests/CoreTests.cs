@@ -1,4 +1,3 @@
-using Host;
 using UnityEngine.SceneManagement;
 using Xunit;
 using static Tests.Harness;
@@ -37,5 +36,14 @@ public class CoreTests
         var id = (uint)response["id"];
         Next(m => (string)m["status"] == "Finished" && (uint)m["id"] == id);
         Assert.Equal(5f, player.PlayerMovementController.MoveSpeed);
+    }
+
+    [Fact]
+    public void ClientSkipsABadMessageAndReadsEachOneOfAWrite()
+    {
+        NewPark();
+        App.Write("{not json\0{\"id\":900,\"code\":\"player_ragdoll\"}\0{\"id\":901,\"code\":\"no_such_effect\"}\0");
+        Succeeded(Next(m => (uint?)m["id"] == 900));
+        Assert.Equal("Failure", (string)Next(m => (uint?)m["id"] == 901)["status"]);
     }
 }

@@ -17,16 +17,6 @@ public class FontTests
         return folder;
     }
 
-    private static string Log(Action action)
-    {
-        var output = new StringWriter();
-        var previous = Console.Out;
-        Console.SetOut(output);
-        try { action(); }
-        finally { Console.SetOut(previous); }
-        return output.ToString();
-    }
-
     private static TMP_FontAsset JapaneseFont =>
         Object.FindObjectsOfType<TMP_FontAsset>().Single(f => f.name == "NotoSerifCJKjp-Regular Large v3 SDF");
 

@@ -71,6 +71,17 @@ public static class Harness
         }
     }
 
+    /// <summary>What the action writes to the console (the mods' log and the game's UI lines).</summary>
+    public static string Log(Action action)
+    {
+        var output = new StringWriter();
+        var previous = Console.Out;
+        Console.SetOut(output);
+        try { action(); }
+        finally { Console.SetOut(previous); }
+        return output.ToString();
+    }
+
     public static void Succeeded(JObject response) => Assert.True((string)response["status"] == "Success", response.ToString());
 
     public static void Failed(JObject response, string message)

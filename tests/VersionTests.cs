@@ -9,16 +9,6 @@ namespace Tests;
 
 public class VersionTests
 {
-    private static string Console(Action action)
-    {
-        var output = new StringWriter();
-        var previous = System.Console.Out;
-        System.Console.SetOut(output);
-        try { action(); }
-        finally { System.Console.SetOut(previous); }
-        return output.ToString();
-    }
-
     [Fact]
     public void CreditsShowTheVersionAndTheCheckPassesThreeSecondsLater()
     {
@@ -27,10 +17,10 @@ public class VersionTests
         SceneManager.LoadScene("Park");
         Assert.Single(credits.GetComponents<CrowdControlVersionDisplay>());
 
-        var log = Console(() => Host.Loader.Frames(2));
+        var log = Log(() => Host.Loader.Frames(2));
         Assert.Equal("Crowd Control v1.7.0", credits.GetComponent<TextMeshProUGUI>().text);
         Assert.DoesNotContain("Compatibility check passed", log);
-        log = Console(() => Host.Loader.Frames(180));
+        log = Log(() => Host.Loader.Frames(180));
         Assert.Contains("Crowd Control Version Display: Compatibility check passed", log);
     }
 
@@ -39,14 +29,14 @@ public class VersionTests
     {
         NewPark();
         var test = new GameObject("Diagnostics").AddComponent<CompatibilityTest>();
-        var log = Console(test.TestAssemblyBasedCompatibility);
+        var log = Log(test.TestAssemblyBasedCompatibility);
         Assert.Contains("- Assembly-CSharp v", log);
         Assert.Contains("✓ Assembly Loading: Assembly-CSharp", log);
         Assert.Contains("GameManager: Il2Cpp.GameManager", log);
         Assert.Contains("tos: Property ✓", log);
         Assert.Contains("Final Result: ✅ COMPATIBLE", log);
 
-        log = Console(test.TestCompatibilityCheck);
+        log = Log(test.TestCompatibilityCheck);
         Assert.Contains("✅ Compatibility Check: PASSED", log);
         CompatibilityChecker.ResetCompatibilityCheck();
         Assert.True(CompatibilityChecker.IsCompatible);

@@ -27,6 +27,7 @@ public class CrowdControlMod : MelonMod
     private readonly Dictionary<string, (Effect effect, EffectAttribute attribute)> _effects = new();
     private readonly ConcurrentQueue<EffectRequest> _requests = new();
     private readonly List<(float due, Effect effect, EffectRequest request)> _timed = new();
+    private volatile bool _stateDue;
 
     public override void OnInitializeMelon()
     {
@@ -55,8 +56,16 @@ public class CrowdControlMod : MelonMod
     /// <summary>Called by the client's reader thread; the request runs on the next update.</summary>
     public void Enqueue(EffectRequest request) => _requests.Enqueue(request);
 
+    /// <summary>Called by the client on each connect; the state is sent on the next update.</summary>
+    public void Connected() => _stateDue = true;
+
     public override void OnUpdate()
     {
+        if (_stateDue)
+        {
+            _stateDue = false;
+            GameStateManager.UpdateGameState(true);
+        }
         while (_requests.TryDequeue(out var request)) Client.Send(RunRequest(request));
 
         foreach (var stop in _timed.Where(t => t.due <= Time.time).ToList())

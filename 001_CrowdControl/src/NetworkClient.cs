@@ -48,7 +48,7 @@ public class NetworkClient
                 await client.ConnectAsync(HOST, PORT);
                 _client = client;
                 _mod.Logger.Msg($"Connected to the Crowd Control app at {HOST}:{PORT}");
-                _mod.GameStateManager.UpdateGameState(true);
+                _mod.Connected();
                 await ReadLoop(client.GetStream());
             }
             catch (Exception e) when (e is SocketException or IOException or ObjectDisposedException or OperationCanceledException) { }

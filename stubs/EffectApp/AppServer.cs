@@ -73,8 +73,10 @@ public class AppServer
             targets = { new Target { name = Streamer, service = "twitch" } },
             duration = durationMs,
         };
-        var bytes = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(request) + "\0");
-        _mod!.GetStream().Write(bytes);
+        Write(JsonConvert.SerializeObject(request) + "\0");
         return request.ID;
     }
+
+    /// <summary>Writes raw text to the mod; each message must end with a NUL.</summary>
+    public void Write(string text) => _mod!.GetStream().Write(Encoding.UTF8.GetBytes(text));
 }
