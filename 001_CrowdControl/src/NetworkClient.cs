@@ -53,7 +53,7 @@ public class NetworkClient
             }
             catch (Exception e) when (e is SocketException or IOException or ObjectDisposedException or OperationCanceledException) { }
             _client = null;
-            if (!_quit.IsCancellationRequested) await Task.Delay(1000).ContinueWith(_ => { });
+            if (!_quit.IsCancellationRequested) await Task.Delay(1000);
         }
     }
 
