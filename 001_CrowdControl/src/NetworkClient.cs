@@ -28,8 +28,6 @@ public class NetworkClient
         _mod = mod;
     }
 
-    public bool Connected => _client?.Connected ?? false;
-
     public void Start() => Task.Run(ConnectLoop).Forget();
 
     public void Stop()

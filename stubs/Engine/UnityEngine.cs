@@ -178,12 +178,10 @@ namespace UnityEngine
     public static class Time
     {
         public static float time { get; private set; }
-        public static float deltaTime { get; private set; }
-
-        internal static void Advance(float dt) { deltaTime = dt; time += dt; }
+        internal static void Advance(float dt) => time += dt;
     }
 
-    public enum KeyCode { None, F1, F2, F3 }
+    public enum KeyCode { None, F2 }
 
     public static class Input
     {

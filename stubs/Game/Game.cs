@@ -59,12 +59,18 @@ namespace Il2Cpp
         /// <summary>Spawns a visitor at the position and adds it to the park's brains.</summary>
         public AIBrain ens(Vector3 position, AIStatsSO stats)
         {
-            var go = new GameObject("Visitor");
-            go.transform.position = position;
-            go.AddComponent<NetworkObject>();
-            var brain = go.AddComponent<AIBrain>();
+            var brain = SpawnBrain("Visitor", position);
             AIBrains.Add(brain);
             return brain;
+        }
+
+        /// <summary>A networked character with its brain, at the position.</summary>
+        internal static AIBrain SpawnBrain(string name, Vector3 position)
+        {
+            var go = new GameObject(name);
+            go.transform.position = position;
+            go.AddComponent<NetworkObject>();
+            return go.AddComponent<AIBrain>();
         }
 
         /// <summary>Clears all visitors from the park.</summary>
@@ -110,9 +116,7 @@ namespace Il2Cpp
         public void HireStaff_Rpc(Staff staff)
         {
             var aiNet = GameManager.tos.AINetManager;
-            var go = new GameObject(staff.Name);
-            go.AddComponent<NetworkObject>();
-            var brain = go.AddComponent<AIBrain>();
+            var brain = AINetManager.SpawnBrain(staff.Name, Vector3.zero);
             brain.StaffInfo = new NetworkVariable<Staff>(staff);
             brain.Nameplate.text = staff.Name;
             aiNet.baql.Add(brain);
