@@ -32,6 +32,19 @@ public class ChatTests
     }
 
     [Fact]
+    public void ChannelIsJoinedAgainAfterTheServerClosesTheConnection()
+    {
+        _ = chat.Value;
+        var game = NewPark();
+        SpawnFor(game, "alice");
+        chat.Value.Drop();
+        Thread.Sleep(500);
+        var visitor = SpawnFor(game, "alice");
+        Assert.True(chat.Value.Say("alice", "subscriber=1", "back again"));
+        WaitFor(() => visitor.ThoughtsSystem.Bubbles.Contains("alice: back again"), "alice's thought bubble");
+    }
+
+    [Fact]
     public void OnlySubscribersModeratorsAndVipsAreShown()
     {
         _ = chat.Value;

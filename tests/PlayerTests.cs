@@ -40,7 +40,7 @@ public class PlayerTests
     }
 
     [Fact]
-    public void FrozenPlayerLastsFiveSecondsByDefault()
+    public void FrozenPlayerLastsFiveSecondsByDefaultAndOverlapsLeaveTheSpeeds()
     {
         NewPark();
         var response = Run("frozen_player");
@@ -49,6 +49,12 @@ public class PlayerTests
         Assert.Equal(1.0f, Player.PlayerMovementController.SprintSpeed);
 
         Next(m => (string)m["status"] == "Finished" && (uint)m["id"] == (uint)response["id"]);
+        Assert.Equal(8f, Player.PlayerMovementController.SprintSpeed);
+
+        Run("frozen_player", durationMs: 100);
+        var second = Run("frozen_player", durationMs: 300);
+        Next(m => (string)m["status"] == "Finished" && (uint)m["id"] == (uint)second["id"]);
+        Assert.Equal(5f, Player.PlayerMovementController.MoveSpeed);
         Assert.Equal(8f, Player.PlayerMovementController.SprintSpeed);
     }
 

@@ -46,11 +46,16 @@ public class StaffTests
     }
 
     [Fact]
-    public void HireAtFullCapacityFails()
+    public void HireFailsAtFullCapacityOrWhenNobodyCanBeHired()
     {
         var game = NewPark();
         game.StaffManager.CurrentMaxStaffCapacity = 2;
         Failed(Run("hire_cleaner"), "Cannot hire - at max capacity (StaffManager: 2/2)");
+        Assert.Equal(2, game.StaffManager.CurrentStaffCount);
+
+        game.StaffManager.CurrentMaxStaffCapacity = 10;
+        GameSettings.yis = null;
+        Failed(Run("hire_cleaner"), "Unable to hire staff.");
         Assert.Equal(2, game.StaffManager.CurrentStaffCount);
     }
 

@@ -72,10 +72,10 @@ namespace CrowdControl
 			// An unchanged state is not resent unless forced, and skipping reports true without
 			// contacting the client.
 			if (!force && _last_game_state == newState) return true;
-			// Recorded before sending, so a failed send still counts as the last state and is not
-			// retried until the state changes or force is set.
+			// Recorded only once sent, so a failed send is tried again on the next update.
+			if (!_mod.Client.Send(new GameUpdate(newState, message))) return false;
 			_last_game_state = newState;
-			return _mod.Client.Send(new GameUpdate(newState, message));
+			return true;
 		}
 	}
 }

@@ -303,7 +303,7 @@ namespace CrowdControl
                                     (methodName == "eyo" && paramTypes[1].Name == "ENotificationType" && (paramTypes[2].Name == "Single" || paramTypes[2] == typeof(float))))
                                 {
                                     // Order: (message, notificationType, float)
-                                    method.Invoke(uiSystem, new object[] { param1, notificationType, 0f });
+                                    method.Invoke(uiSystem, new object[] { param1, notificationType, duration });
                                     CrowdControlMod.Instance.Logger.Msg($"NotificationHelper: Successfully called {methodName} with 3 parameters (ees order)");
                                     return true;
                                 }
@@ -311,14 +311,14 @@ namespace CrowdControl
                                          (paramTypes[2].Name == "ENotificationType"))
                                 {
                                     // Order: (message, float, notificationType)
-                                    method.Invoke(uiSystem, new object[] { param1, 0f, notificationType });
+                                    method.Invoke(uiSystem, new object[] { param1, duration, notificationType });
                                     CrowdControlMod.Instance.Logger.Msg($"NotificationHelper: Successfully called {methodName} with 3 parameters (eet order)");
                                     return true;
                                 }
                                 else
                                 {
                                     // If order doesn't match exactly, try the most common order anyway
-                                    method.Invoke(uiSystem, new object[] { param1, notificationType, 0f });
+                                    method.Invoke(uiSystem, new object[] { param1, notificationType, duration });
                                     CrowdControlMod.Instance.Logger.Msg($"NotificationHelper: Successfully called {methodName} with 3 parameters (default order)");
                                     return true;
                                 }

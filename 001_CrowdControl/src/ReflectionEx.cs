@@ -30,15 +30,15 @@ internal static class ReflectionEx
 	public static void SetProperty(this object obj, string prop, object val)
 	{
 		Type type = obj.GetType();
-		FieldInfo field = type.GetField(prop, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
-		field.SetValue(obj, val);
+		PropertyInfo property = type.GetProperty(prop, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+		property.SetValue(obj, val);
 	}
 
 	public static T GetProperty<T>(this object obj, string prop)
 	{
 		Type type = obj.GetType();
-		FieldInfo field = type.GetField(prop, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
-		return (T)field.GetValue(obj);
+		PropertyInfo property = type.GetProperty(prop, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+		return (T)property.GetValue(obj);
 	}
 
 	public static void CallMethod(this object obj, string methodName, params object[] vals)

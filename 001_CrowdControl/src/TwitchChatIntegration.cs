@@ -153,11 +153,13 @@ namespace CrowdControl
                 CrowdControlMod.Instance.Logger.Error("Failed to connect to Twitch: " + ex.Message);
                 CrowdControlMod.Instance.Logger.Error("Stack trace: " + ex.StackTrace);
                 _isConnected = false;
+                _client?.Close();
             }
         }
         
         private void ListenForMessages()
         {
+            var client = _client;
             try
             {
                 // Disconnect clears _isConnected and closes the stream. ReadLine then returns null
@@ -180,6 +182,11 @@ namespace CrowdControl
             {
                 CrowdControlMod.Instance.Logger.Error("Error reading from Twitch chat: " + ex.Message);
                 CrowdControlMod.Instance.Logger.Error("Stack trace: " + ex.StackTrace);
+            }
+            finally
+            {
+                // The server ended this connection: release it, so the channel can be joined again.
+                if (_isConnected && _client == client) Disconnect();
             }
         }
         

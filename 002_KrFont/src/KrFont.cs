@@ -17,6 +17,9 @@ namespace KrFont;
 /// </summary>
 public class KrFont : MelonMod
 {
+    /// <summary>Loaded once and kept: loading an already loaded bundle again gives null.</summary>
+    private AssetBundle _fontBundle;
+
     public override void OnApplicationLateStart()
     {
         Start();
@@ -64,14 +67,15 @@ public class KrFont : MelonMod
     public override void OnSceneWasLoaded(int buildIndex, string sceneName)
     {
         // The search only runs to choose a loop count: the fallback is added once per font asset
-        // found, and each failure is silently dropped.
+        // found, and each failure is logged.
         var FontsInGame = Resources.FindObjectsOfTypeAll<TMP_FontAsset>();
         foreach (var Font in FontsInGame)
         {
             try { 
                 LoadFontBundle_auto();
             }
-            catch (Exception) { 
+            catch (Exception e) { 
+                MelonLogger.Msg("Could not add the fallback font: " + e.Message);
             }
         }
     }
@@ -84,9 +88,9 @@ public class KrFont : MelonMod
         string modsDirectory = MelonHandler.ModsDirectory;
         string bundlePath = Path.Combine(modsDirectory, "notosansbund");
 
-        // LoadFromFile returns null when the file is missing, so the next line throws; loading an
-        // already loaded bundle also fails.
-        AssetBundle fontbundle = AssetBundle.LoadFromFile(bundlePath);
+        // LoadFromFile returns null when the file is missing, so the next line throws; a bundle
+        // already loaded here or on a scene load is used again.
+        AssetBundle fontbundle = _fontBundle ??= AssetBundle.LoadFromFile(bundlePath);
         MelonLogger.Msg("BundlePath: " + bundlePath);
 
         TMP_FontAsset KoFont = fontbundle.LoadAsset<TMP_FontAsset>("NotoSansKR-Medium SDF");
@@ -110,7 +114,7 @@ public class KrFont : MelonMod
         string modsDirectory = MelonHandler.ModsDirectory;
         string bundlePath = Path.Combine(modsDirectory, "notosansbund");
 
-        AssetBundle fontbundle = AssetBundle.LoadFromFile(bundlePath);
+        AssetBundle fontbundle = _fontBundle ??= AssetBundle.LoadFromFile(bundlePath);
 
         TMP_FontAsset KoFont = fontbundle.LoadAsset<TMP_FontAsset>("NotoSansKR-Medium SDF");
 

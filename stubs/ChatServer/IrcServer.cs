@@ -11,6 +11,7 @@ public class IrcServer
 
     private readonly TcpListener _listener = new(IPAddress.Loopback, Port);
     private StreamWriter? _client;
+    private TcpClient? _connection;
 
     /// <summary>The channel the client joined, without '#'.</summary>
     public string? Channel { get; private set; }
@@ -30,6 +31,7 @@ public class IrcServer
             var writer = new StreamWriter(client.GetStream()) { AutoFlush = true, NewLine = "\r\n" };
             Channel = null;
             _client = writer;
+            _connection = client;
             _ = Task.Run(() => ReadLoop(new StreamReader(client.GetStream()), writer));
         }
     }
@@ -48,6 +50,13 @@ public class IrcServer
         }
         catch (IOException) { }
         catch (ObjectDisposedException) { }
+    }
+
+    /// <summary>Closes the client's connection, as a server restart would.</summary>
+    public void Drop()
+    {
+        Channel = null;
+        _connection?.Close();
     }
 
     /// <summary>Sends the user's chat line to the joined channel; tags null or "-" sends none.</summary>

@@ -40,12 +40,13 @@ namespace Il2Cpp
 
     public class AINetManager : UnityEngine.Object
     {
-        private System.Collections.Generic.List<Transform> VisitorSpawnPositions;
-
         public AINetManager(params Transform[] visitorSpawnPositions)
         {
-            VisitorSpawnPositions = new(visitorSpawnPositions);
+            foreach (var position in visitorSpawnPositions) VisitorSpawnPositions.Add(position);
         }
+
+        /// <summary>The game's private field, as the interop wrapper shows it.</summary>
+        public List<Transform> VisitorSpawnPositions { get; } = new();
 
         private readonly System.Collections.Generic.List<HiredStaff> hiredStaff = new();
 
@@ -241,16 +242,8 @@ namespace Il2Cpp
         public NetworkVariable<float> CurrentExperience { get; } = new();
         public NetworkVariable<float> CurrentResearchPoints { get; } = new();
 
-        /// <summary>Adds experience; a loss below zero is paid with research points worth 100 each.</summary>
-        public void ebj(float amount)
-        {
-            CurrentExperience.Value += amount;
-            while (CurrentExperience.Value < 0 && CurrentResearchPoints.Value >= 1)
-            {
-                CurrentResearchPoints.Value -= 1;
-                CurrentExperience.Value += 100;
-            }
-        }
+        /// <summary>Adds experience; a negative amount takes it away.</summary>
+        public void ebj(float amount) => CurrentExperience.Value += amount;
     }
 
     public class FinanceSystem

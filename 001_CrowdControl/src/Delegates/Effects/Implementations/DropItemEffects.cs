@@ -126,7 +126,11 @@ namespace CrowdControl.Delegates.Effects.Implementations
                     }
                     
                     // droppedCount counts successful invocations and can be lower than the number
-                    // of occupied slots.
+                    // of occupied slots; with none, nothing was dropped.
+                    if (droppedCount == 0)
+                    {
+                        return EffectResponse.Failure(request.ID, "Unable to drop items.");
+                    }
                     NotificationHelper.ShowAllItemsDropped(request, droppedCount);
                 }
                 else

@@ -41,8 +41,9 @@ namespace CrowdControl.Delegates.Effects.Implementations
                     float originalSprint = player.PlayerMovementController.SprintSpeed;
 
                     // Keyed by request ID so overlapping activations each keep their own saved
-                    // pair; a second start captures the already-slowed speeds, so stopping the
-                    // first one while the second is running restores 0.5/1.0.
+                    // pair; a start while another runs saves that one's speeds from before its
+                    // slow, so each Stop restores the player's own speeds.
+                    foreach (var saved in m_originalSpeeds.Values) (originalMove, originalSprint) = saved;
                     m_originalSpeeds[request.ID.ToString()] = (originalMove, originalSprint);
 
                     // slow the player

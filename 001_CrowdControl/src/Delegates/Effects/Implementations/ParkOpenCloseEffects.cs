@@ -72,11 +72,15 @@ namespace CrowdControl.Delegates.Effects.Implementations
 						else
 						{
 							// SetGameStage is found by reflection as a public instance method. If
-							// it is missing, the stage is left as it is.
+							// it is missing, the stage is left as it is and the effect fails.
 							var changeStage = gameManager?.GetType().GetMethod("SetGameStage", BindingFlags.Public | BindingFlags.Instance);
 							if (changeStage != null)
 							{
 								changeStage.Invoke(gameManager, new object[] { Il2Cpp.EGameStage.Open });
+							}
+							else
+							{
+								return EffectResponse.Failure(request.ID, "Unable to open the park.");
 							}
 
 							NotificationHelper.ShowParkStatusChanged(request, "opened");

@@ -119,16 +119,17 @@ public class PlayerTeleportEffects(CrowdControlMod mod, NetworkClient client) : 
     }
 
     /// <summary>
-    /// Returns null when the private field is missing or does not hold a List&lt;Transform&gt;. The
-    /// caller treats that as having no spawns.
+    /// The interop wrapper exposes the game's private field as a property holding an Il2Cpp list.
+    /// Returns null when it is missing or holds no such list. The caller treats that as having no
+    /// spawns.
     /// </summary>
-    private static List<Transform> GetVisitorSpawnPositions(AINetManager aiNet)
+    private static Il2CppSystem.Collections.Generic.List<Transform> GetVisitorSpawnPositions(AINetManager aiNet)
     {
         if (aiNet == null)
             return null;
 
-        var fieldInfo = typeof(AINetManager).GetField("VisitorSpawnPositions",
-            BindingFlags.NonPublic | BindingFlags.Instance);
-        return fieldInfo?.GetValue(aiNet) as List<Transform>;
+        var propertyInfo = typeof(AINetManager).GetProperty("VisitorSpawnPositions",
+            BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+        return propertyInfo?.GetValue(aiNet) as Il2CppSystem.Collections.Generic.List<Transform>;
     }
 }

@@ -111,9 +111,8 @@ namespace CrowdControl.Delegates.Effects.Implementations
                             // Try different method names - start with likely candidates
                             string[] methodNames = new[] { "ens", "SpawnVisitor", "Spawn", "CreateVisitor", "AddVisitor", "dxu", "SpawnCustomer", "CreateCustomer", "ent" };
                             MethodInfo? spawnMethod = null;
-                            // spawnMethod is reassigned on every pass, so without an early break
-                            // it ends up holding the lookup result for the last name, which may be
-                            // a method the checks below rejected.
+                            // spawnMethod is reassigned on every pass; a method the checks below
+                            // reject is cleared, so only an accepted one survives the loop.
                             foreach (var name in methodNames)
                             {
                                 // If a name is overloaded, GetMethod throws
@@ -143,6 +142,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                                         break;
                                     }
                                 }
+                                spawnMethod = null;
                             }
 
                             // Fallback order: a brain-returning method whose first parameter is
@@ -161,9 +161,11 @@ namespace CrowdControl.Delegates.Effects.Implementations
                             }
 
                             // Stays null when the call throws or the chosen method returns void,
-                            // because Invoke returns null for void methods; either case triggers
-                            // the fallback spawn below.
+                            // because Invoke returns null for void methods. A void method that ran
+                            // has spawned its visitor, so only a failed call triggers the fallback
+                            // spawn below.
                             object? newVisitor = null;
+                            bool spawnedWithoutBrain = false;
                             if (spawnMethod != null)
                             {
                                 ParameterInfo[] methodParams = spawnMethod.GetParameters();
@@ -189,6 +191,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                                         // swallows, leaving newVisitor null.
                                         newVisitor = spawnMethod.Invoke(aiNet, new object[] { spawnPos });
                                     }
+                                    spawnedWithoutBrain = spawnMethod.ReturnType == typeof(void);
                                 }
                                 catch (Exception)
                                 {
@@ -197,7 +200,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                             }
 
                             // If still null, try TrySpawnVisitorBrain fallback
-                            if (newVisitor == null)
+                            if (newVisitor == null && !spawnedWithoutBrain)
                             {
                                 // Unlike the direct call above, this path passes the stats.
                                 newVisitor = TrySpawnVisitorBrain(aiNet, spawnPos, stats);
@@ -336,14 +339,16 @@ namespace CrowdControl.Delegates.Effects.Implementations
             
             List<Transform>? spawnPositions = null;
             
-            // Try to find as a field
+            // Try to find as a field, or as the property the interop wrapper makes of it
             foreach (var fieldName in possibleFieldNames)
             {
                 var field = ((object)aiNet).GetType().GetField(fieldName, 
                     BindingFlags.Public | BindingFlags.Instance | BindingFlags.NonPublic);
-                if (field != null)
+                var property = ((object)aiNet).GetType().GetProperty(fieldName,
+                    BindingFlags.Public | BindingFlags.Instance | BindingFlags.NonPublic);
+                if (field != null || property != null)
                 {
-                    var value = field.GetValue((object)aiNet);
+                    var value = field != null ? field.GetValue((object)aiNet) : property.GetValue((object)aiNet);
                     if (value != null)
                     {
                         // Try as List<Transform>
@@ -500,9 +505,11 @@ namespace CrowdControl.Delegates.Effects.Implementations
         // The first non-null result wins, and a throw or a null result both move on to the next
         // attempt. The two attempts differ only in their bool arguments, so a method without bool
         // parameters is called twice with identical arguments when the first call yields nothing.
+        // A void method is not called: it hands back no brain, so each attempt would spawn another
+        // visitor.
         private static object? TryInvokeSpawnMethod(object aiNet, MethodInfo? method, Vector3 pos, object? stats)
         {
-            if (method == null) return null;
+            if (method == null || method.ReturnType == typeof(void)) return null;
 
             // Try (Vector3 pos, AIStatsSO stats, bool isNewbie=false)
             if (TryBuildArgs(method, pos, stats, false, out object?[] args))

@@ -46,9 +46,9 @@ namespace CrowdControl.Delegates.Effects.Implementations
     {
         /// <summary>
         /// Set by CreateNewStaff when a hire method was invoked but no AIBrain could be handed
-        /// back. Start reads it right after that call to report success instead of falling through
-        /// to the capacity check. It is an instance field, so its value only means something
-        /// between the CreateNewStaff call and the checks that follow it in the same Start call.
+        /// back. Start reads it right after that call to report success instead of a failure. It
+        /// is an instance field, so its value only means something between the CreateNewStaff call
+        /// and the checks that follow it in the same Start call.
         /// </summary>
         private bool _hireQueued;
 
@@ -209,8 +209,8 @@ namespace CrowdControl.Delegates.Effects.Implementations
                         else
                         {
                             // The else branch covers a null return with no queued hire. It only
-                            // logs and notifies. The capacity test after the switch then decides
-                            // between Success and Failure.
+                            // logs and notifies. The checks after the switch then report the
+                            // failure.
                             if (_hireQueued)
                             {
                                 NotificationHelper.ShowStaffHired(request, "Paramedic");
@@ -362,8 +362,8 @@ namespace CrowdControl.Delegates.Effects.Implementations
                 }
 
                 // Hire results settle in three tiers: a brain was found, so name it and succeed; a
-                // hire was queued, so succeed; otherwise compare the current count with the
-                // capacity and pick Success or Failure from that alone.
+                // hire was queued, so succeed; otherwise nobody was hired, and the failure names
+                // the capacity when that was the cause.
                 if (normalizedCode.StartsWith("hire_"))
                 {
                     // The nameplate gets the raw viewer name. The staff record may carry a
@@ -386,12 +386,12 @@ namespace CrowdControl.Delegates.Effects.Implementations
                     }
                     else
                     {
-                        // Check if staff was created (if hire methods were called but nameplate wasn't set)
+                        // Nobody was hired: check whether the capacity was the cause
                         int maxCapacity = gameManager?.StaffManager?.CurrentMaxStaffCapacity ?? 1;
                         // The fallbacks of 1 for capacity and 0 for count only apply if the
                         // manager vanished mid-request; they let the check pass. Example: 10 staff
                         // with capacity 10 gives a failure naming "10/10". 9 with capacity 10
-                        // reports Success, even though CreateNewStaff returned no brain.
+                        // gives the plain failure below.
                         int currentStaffCount = gameManager?.StaffManager?.CurrentStaffCount ?? 0;
                         if (currentStaffCount >= maxCapacity)
                         {
@@ -399,9 +399,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                             // can see the limit was the cause, not an error.
                             return EffectResponse.Failure(request.ID, $"Cannot hire - at max capacity (StaffManager: {currentStaffCount}/{maxCapacity})");
                         }
-                        // Staff was created via hire method, nameplate will be set when synced
-                        CrowdControlMod.Instance.Logger.Msg("StaffHiringEffects: Staff will be created by network system, name will be set when staff appears");
-                        return EffectResponse.Success(request.ID, null);
+                        return EffectResponse.Failure(request.ID, "Unable to hire staff.");
                     }
                 }
 
@@ -421,8 +419,8 @@ namespace CrowdControl.Delegates.Effects.Implementations
         /// in order: snapshot existing brain ids; check capacity; build staff data through the
         /// generation settings; pick and invoke a hire method; then find the new brain by comparing
         /// ids against the snapshot. A null return means either failure or a hire whose brain is
-        /// not visible yet. Callers tell these apart only through _hireQueued and their own
-        /// capacity check. The early return after a direct job-type hire leaves _hireQueued false.
+        /// not visible yet. Callers tell these apart through _hireQueued, which every hire whose
+        /// brain is not handed back sets.
         /// </summary>
         private AIBrain? CreateNewStaff(EStaffJobType jobType, string? viewerName = null)
         {
@@ -531,8 +529,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                 }
 
                 // Without generation settings no hire method is attempted at all. The method
-                // returns null with _hireQueued false, which leaves the decision to Start's
-                // capacity check.
+                // returns null with _hireQueued false, which Start reports as a failure.
                 if (staffGenSettings == null)
                 {
                     CrowdControlMod.Instance.Logger.Warning("StaffHiringEffects: StaffGenerationSettings missing.");
@@ -858,14 +855,14 @@ namespace CrowdControl.Delegates.Effects.Implementations
                                             {
                                                 hireSuccess = true;
                                             }
-                                            // Returns null without setting _hireQueued. Start
-                                            // therefore decides the response from its capacity
-                                            // check, which by then may already include the new
-                                            // staff member.
+                                            // Returns null with _hireQueued set, so Start reports
+                                            // the hire without a capacity check that may already
+                                            // count the new staff member.
                                             if (hireSuccess)
                                             {
                                                 CrowdControlMod.Instance.Logger.Msg($"StaffHiringEffects: Successfully hired staff using {methodName} method");
                                                 // Staff will appear via network spawn, return null and let network system handle it
+                                                _hireQueued = true;
                                                 return null;
                                             }
                                         }
@@ -999,11 +996,10 @@ namespace CrowdControl.Delegates.Effects.Implementations
                     }
 
                     // Special logging for paramedic methods
-                    if (jobType == EStaffJobType.Paramedic && jobTypeMethod == null)
+                    if (jobType == EStaffJobType.Paramedic && jobTypeMethod == null && hireMethod == null)
                     {
-                        // This search runs for paramedics whenever jobTypeMethod is still null,
-                        // including when hireMethod was already found. Both methods may then be
-                        // invoked for the same hire.
+                        // This search runs for paramedics only when neither method was found, so
+                        // a paramedic is never hired twice for one request.
                         CrowdControlMod.Instance.Logger.Warning($"StaffHiringEffects: [PARAMEDIC] No method found in standard list that accepts EStaffJobType. Searching all methods...");
                         var allMethods = staffManager.GetType()
                             .GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
@@ -1372,8 +1368,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                         {
                             CrowdControlMod.Instance.Logger.Msg($"StaffHiringEffects: {hireMethod.Name} invoked but returned false; assuming async hire succeeded and skipping duplicates.");
                         }
-                        // This is the only place _hireQueued becomes true. Start then reports
-                        // success without a capacity check.
+                        // _hireQueued makes Start report success without a capacity check.
                         _hireQueued = true;
                         return null;
                     }
@@ -1769,7 +1764,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                         }
 
                         // Every strategy failed, so return null with _hireQueued false. Start then
-                        // relies on its capacity check.
+                        // reports a failure.
                         if (!hireSuccess)
                         {
                             CrowdControlMod.Instance.Logger.Error($"StaffHiringEffects: Failed to hire staff - all methods returned false or failed");
@@ -2037,8 +2032,9 @@ namespace CrowdControl.Delegates.Effects.Implementations
                 {
                     CrowdControlMod.Instance.Logger.Warning($"StaffHiringEffects: Hire was not successful for {jobType}");
                 }
-                // Null here despite a successful hire means the brain was not visible yet.
-                // _hireQueued is still false, so Start falls back to its capacity check.
+                // Null here despite a successful hire means the brain was not visible yet, so the
+                // hire is reported as queued.
+                if (hireSuccess && hiredStaffBrain == null) _hireQueued = true;
                 return hiredStaffBrain;
             }
             catch (Exception ex)
@@ -2553,8 +2549,9 @@ namespace CrowdControl.Delegates.Effects.Implementations
                     }
                 }
 
-                // The fallback list is a local List<object> that nothing else references, so an
-                // entry added to it stays inside this method.
+                // The fallback list is a local List<object> that nothing else references, so no
+                // entry is added to it; the register methods below are tried instead.
+                bool hiredStaffListFound = hiredStaffList != null;
                 if (hiredStaffList == null)
                 {
                     CrowdControlMod.Instance.Logger.Warning($"StaffHiringEffects: Cannot find HiredStaff list - staff may not appear in UI. The bbsb method hires staff but may not register them automatically.");
@@ -2648,9 +2645,9 @@ namespace CrowdControl.Delegates.Effects.Implementations
 
                 // Try to add to the list using Add method
                 MethodInfo? addMethod = hiredStaffList.GetType().GetMethod("Add", BindingFlags.Public | BindingFlags.Instance);
-                // Registration needs an Add method on the list object. Without one, the named
+                // Registration needs the game's list with an Add method. Without one, the named
                 // register methods below are tried instead.
-                if (addMethod != null)
+                if (addMethod != null && hiredStaffListFound)
                 {
                     // Try to find HiredStaff type
                     Type? hiredStaffType = typeof(Il2Cpp.HiredStaff);
@@ -3444,11 +3441,11 @@ namespace CrowdControl.Delegates.Effects.Implementations
                 }
 
                 // If name is empty or didn't match, try by job type as fallback
-                if (hiredStaffToRemove == null && string.IsNullOrEmpty(staffToRemove.Name))
+                if (hiredStaffToRemove == null)
                 {
-                    // The job-type match is used only when the brain's name is empty. A non-empty
-                    // name that matched nothing goes straight to the first-entry fallback.
-                    CrowdControlMod.Instance.Logger.Msg($"StaffHiringEffects: Name is empty, trying to match by job type: {staffToRemove.JobType}");
+                    // An entry of the brain's job type is fired before the first-entry fallback,
+                    // so a job-specific request removes someone of that job.
+                    CrowdControlMod.Instance.Logger.Msg($"StaffHiringEffects: No entry named '{staffToRemove.Name}', trying to match by job type: {staffToRemove.JobType}");
                     foreach (var hired in hiredStaffList2)
                     {
                         var staffData = hired?.GetType().GetProperty("StaffData")?.GetValue(hired);

@@ -69,6 +69,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                             CrowdControlMod.Instance.Logger.Msg($"XPEffects: Found XP method: {methodName}");
                             break;
                         }
+                        xpMethod = null;
                     }
                 }
 
@@ -120,9 +121,15 @@ namespace CrowdControl.Delegates.Effects.Implementations
                                     return EffectResponse.Failure(request.ID, "Player has lost enough XP already.");
                                 }
 
-                                // Only experience is lowered. When research points covered part of
-                                // the amount, the result goes below zero, e.g. 30 - 200 = -170.
-                                valueProperty.SetValue(currentXpObj, currentXP - xpAmount);
+                                // Research points make up what experience lacks, e.g. 30 XP and 2
+                                // points less 200 leave 30 XP and 0 points.
+                                float pointsSpent = MathF.Ceiling(MathF.Max(0f, xpAmount - currentXP) / rpToXpConversion);
+                                if (pointsSpent > 0)
+                                {
+                                    var pointsObj = currentPointsProperty.GetValue(researchSystem);
+                                    pointsObj.GetType().GetProperty("Value").SetValue(pointsObj, currentRPs - pointsSpent);
+                                }
+                                valueProperty.SetValue(currentXpObj, currentXP + pointsSpent * rpToXpConversion - xpAmount);
                                 NotificationHelper.ShowXPChanged(request, "removed", xpAmount);
                                 CrowdControlMod.Instance.Logger.Msg($"Removed {xpAmount} XP from player (had {totalXPPossessed} total XP, Level {currentRPs})");
                             }
@@ -136,7 +143,8 @@ namespace CrowdControl.Delegates.Effects.Implementations
 
                 if (action == "addxp")
                 {
-                    xpMethod.Invoke(researchSystem, [xpAmount]);
+                    // A setter-style method gets the new total instead of the change.
+                    xpMethod.Invoke(researchSystem, [xpMethod.Name == "SetExperience" ? researchSystem.CurrentExperience.Value + xpAmount : xpAmount]);
                     NotificationHelper.ShowXPChanged(request, "added", xpAmount);
                     CrowdControlMod.Instance.Logger.Msg($"Added {xpAmount} XP to player");
                 }
@@ -155,8 +163,12 @@ namespace CrowdControl.Delegates.Effects.Implementations
                         return EffectResponse.Failure(request.ID, "Player has lost enough XP already.");
                     }
 
-                    // Removal reuses the add method with a negated amount.
-                    xpMethod.Invoke(researchSystem, [-xpAmount]);
+                    // Research points make up what experience lacks, 100 XP each, so experience
+                    // does not go below zero. Removal reuses the add method with the net change.
+                    float pointsSpent = MathF.Ceiling(MathF.Max(0f, xpAmount - currentXP) / pointWorth);
+                    float change = pointsSpent * pointWorth - xpAmount;
+                    xpMethod.Invoke(researchSystem, [xpMethod.Name == "SetExperience" ? currentXP + change : change]);
+                    researchSystem.CurrentResearchPoints.Value = researchPointValue - pointsSpent;
                     NotificationHelper.ShowXPChanged(request, "removed", xpAmount);
                     CrowdControlMod.Instance.Logger.Msg($"Removed {xpAmount} XP from player (had {totalXPPossessed} total XP, Level {researchPointValue})");
                 }
