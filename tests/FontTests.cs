@@ -16,6 +16,7 @@ public class FontTests
     public void KoreanFontBecomesTheJapaneseFontsFallback()
     {
         NewPark();
+        Host.Loader.Frames(4 * 60 + 2); // past the delayed start of the host's own launch
         var log = Log(() => NewPark());
         Assert.Equal("NotoSansKR-Medium SDF", Assert.Single(JapaneseFont.fallbackFontAssetTable).name);
         Assert.Contains("Scene changed... Add fallback font again.", log);
