@@ -23,23 +23,17 @@ public class ChatTests
     }
 
     [Fact]
-    public void ViewersChatShowsOverTheVisitorSpawnedForThem()
-    {
-        _ = chat.Value;
-        var visitor = SpawnFor(NewPark(), "alice");
-        Assert.True(chat.Value.Say("alice", "badges=subscriber/12;color=#FF0000", "hello park"));
-        WaitFor(() => visitor.ThoughtsSystem.Bubbles.Contains("alice: hello park"), "alice's thought bubble");
-    }
-
-    [Fact]
-    public void ChannelIsJoinedAgainAfterTheServerClosesTheConnection()
+    public void ViewersChatShowsOverTheVisitorSpawnedForThemAlsoAfterTheServerClosesIt()
     {
         _ = chat.Value;
         var game = NewPark();
-        SpawnFor(game, "alice");
+        var visitor = SpawnFor(game, "alice");
+        Assert.True(chat.Value.Say("alice", "badges=subscriber/12;color=#FF0000", "hello park"));
+        WaitFor(() => visitor.ThoughtsSystem.Bubbles.Contains("alice: hello park"), "alice's thought bubble");
+
         chat.Value.Drop();
         Thread.Sleep(500);
-        var visitor = SpawnFor(game, "alice");
+        visitor = SpawnFor(game, "alice");
         Assert.True(chat.Value.Say("alice", "subscriber=1", "back again"));
         WaitFor(() => visitor.ThoughtsSystem.Bubbles.Contains("alice: back again"), "alice's thought bubble");
     }
