@@ -15,14 +15,14 @@ internal static class ReflectionEx
 		Type type = obj.GetType();
 		// Looks only on the runtime type, so private fields declared on a base class are not
 		// found; a missing field or a null obj throws NullReferenceException.
-		FieldInfo field = type.GetField(prop, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+		FieldInfo field = type.GetField(prop, BINDING_FLAGS);
 		field.SetValue(obj, val);
 	}
 
 	public static T GetField<T>(this object obj, string prop)
 	{
 		Type type = obj.GetType();
-		FieldInfo field = type.GetField(prop, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+		FieldInfo field = type.GetField(prop, BINDING_FLAGS);
 		// Throws InvalidCastException when the stored value is not a T.
 		return (T)field.GetValue(obj);
 	}
@@ -30,14 +30,14 @@ internal static class ReflectionEx
 	public static void SetProperty(this object obj, string prop, object val)
 	{
 		Type type = obj.GetType();
-		PropertyInfo property = type.GetProperty(prop, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+		PropertyInfo property = type.GetProperty(prop, BINDING_FLAGS);
 		property.SetValue(obj, val);
 	}
 
 	public static T GetProperty<T>(this object obj, string prop)
 	{
 		Type type = obj.GetType();
-		PropertyInfo property = type.GetProperty(prop, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+		PropertyInfo property = type.GetProperty(prop, BINDING_FLAGS);
 		return (T)property.GetValue(obj);
 	}
 
@@ -45,14 +45,14 @@ internal static class ReflectionEx
 	{
 		Type type = obj.GetType();
 		// GetMethod throws AmbiguousMatchException when the name has several overloads.
-		MethodInfo method = type.GetMethod(methodName, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+		MethodInfo method = type.GetMethod(methodName, BINDING_FLAGS);
 		method.Invoke(obj, vals);
 	}
 
 	public static T CallMethod<T>(this object obj, string methodName, params object[] vals)
 	{
 		Type type = obj.GetType();
-		MethodInfo method = type.GetMethod(methodName, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+		MethodInfo method = type.GetMethod(methodName, BINDING_FLAGS);
 		return (T)method.Invoke(obj, vals);
 	}
 

@@ -203,7 +203,6 @@ namespace CrowdControl
                 
                 if (rawMessage.StartsWith(":tmi.twitch.tv CAP"))
                 {
-                    bool capSuccess = rawMessage.Contains("ACK :twitch.tv/tags twitch.tv/commands");
                     return;
                 }
                 

@@ -10,7 +10,6 @@ using Il2Cpp;
 using Unity.Netcode;
 using UnityEngine;
 using Il2CppGameManager = Il2Cpp.GameManager;
-using Object = UnityEngine.Object;
 
 namespace CrowdControl.Delegates.Effects.Implementations
 {
@@ -38,7 +37,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                 PlayerCharacter playerCharacter = ReflectionEx.GetPlayerCharacter();
                 // Both tests use UnityEngine.Object's comparison, so a destroyed player counts as
                 // missing just like a null reference.
-                if (!playerCharacter || (Object)playerCharacter == (Object)null)
+                if (!playerCharacter || playerCharacter == null)
                 {
                     return EffectResponse.Failure(request.ID, "Unable to trigger effect at this time.");
                 }
@@ -74,9 +73,9 @@ namespace CrowdControl.Delegates.Effects.Implementations
                 Il2Cpp.GameManager? gameManager = ReflectionEx.GetGameManager();
                 Il2Cpp.AINetManager? aiNet = gameManager?.AINetManager;
                 
-                // A null gameManager makes aiNet null through ?. and fails here. The Object cast
-                // also treats a destroyed manager as missing.
-                if ((Object)aiNet == (Object)null)
+                // A null gameManager makes aiNet null through ?. and fails here. The Unity
+                // comparison also treats a destroyed manager as missing.
+                if (aiNet == null)
                 {
                     return EffectResponse.Failure(request.ID, "AI NetManager.");
                 }
@@ -101,7 +100,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                     // TrySpawnVisitorBrain with stats.
                     case "new":
                         {
-                            MethodInfo[] allMethods = ((object)aiNet).GetType().GetMethods(
+                            MethodInfo[] allMethods = aiNet.GetType().GetMethods(
                                 BindingFlags.Public | BindingFlags.Instance | BindingFlags.NonPublic);
                             
                             List<MethodInfo> methods = allMethods.Where(m => 
@@ -118,7 +117,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                                 // If a name is overloaded, GetMethod throws
                                 // AmbiguousMatchException instead of returning null; the outer
                                 // catch then reports a bare failure.
-                                spawnMethod = ((object)aiNet).GetType().GetMethod(name,
+                                spawnMethod = aiNet.GetType().GetMethod(name,
                                     BindingFlags.Public | BindingFlags.Instance | BindingFlags.NonPublic);
                                 if (spawnMethod != null)
                                 {
@@ -326,7 +325,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
         public static Vector3 GetRandomVisitorSpawnPos(Il2Cpp.AINetManager aiNet)
         {
             // A missing or destroyed manager puts the spawn at the world origin.
-            if ((Object)aiNet == (Object)null)
+            if (aiNet == null)
             {
                 return Vector3.zero;
             }
@@ -342,13 +341,13 @@ namespace CrowdControl.Delegates.Effects.Implementations
             // Try to find as a field, or as the property the interop wrapper makes of it
             foreach (var fieldName in possibleFieldNames)
             {
-                var field = ((object)aiNet).GetType().GetField(fieldName, 
+                var field = aiNet.GetType().GetField(fieldName, 
                     BindingFlags.Public | BindingFlags.Instance | BindingFlags.NonPublic);
-                var property = ((object)aiNet).GetType().GetProperty(fieldName,
+                var property = aiNet.GetType().GetProperty(fieldName,
                     BindingFlags.Public | BindingFlags.Instance | BindingFlags.NonPublic);
                 if (field != null || property != null)
                 {
-                    var value = field != null ? field.GetValue((object)aiNet) : property.GetValue((object)aiNet);
+                    var value = field != null ? field.GetValue(aiNet) : property.GetValue(aiNet);
                     if (value != null)
                     {
                         // Try as List<Transform>
@@ -385,7 +384,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                 string[] possibleMethodNames = new[] { "GetSpawnPositions", "GetVisitorSpawnPositions", "GetSpawns" };
                 foreach (var methodName in possibleMethodNames)
                 {
-                    var method = ((object)aiNet).GetType().GetMethod(methodName,
+                    var method = aiNet.GetType().GetMethod(methodName,
                         BindingFlags.Public | BindingFlags.Instance | BindingFlags.NonPublic);
                     // Only parameterless methods are tried. A throw is swallowed so the next name
                     // gets its turn.
@@ -393,7 +392,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                     {
                         try
                         {
-                            var value = method.Invoke((object)aiNet, null);
+                            var value = method.Invoke(aiNet, null);
                             if (value != null)
                             {
                                 if (value is List<Transform> list)
@@ -425,7 +424,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
             {
                 // Fallback: spawn near player
                 PlayerCharacter? playerChar = ReflectionEx.GetPlayerCharacter();
-                if ((Object)playerChar != (Object)null)
+                if (playerChar != null)
                 {
                     Vector3 playerPos = playerChar.transform.position;
                     // Five units ahead of the player: a player at (10, 0, 0) facing +z gives (10,
@@ -454,13 +453,13 @@ namespace CrowdControl.Delegates.Effects.Implementations
         /// </summary>
         public static object? TrySpawnVisitorBrain(Il2Cpp.AINetManager aiNet, Vector3 pos, object? stats)
         {
-            if ((Object)aiNet == (Object)null) return null;
+            if (aiNet == null) return null;
 
             BindingFlags bindingFlags = BindingFlags.Public | BindingFlags.Instance | BindingFlags.NonPublic;
 
             // Find method that spawns visitors and returns AIBrain
             // Try different method names and signatures
-            Type aiNetType = ((object)aiNet).GetType();
+            Type aiNetType = aiNet.GetType();
             
             // Common method names for spawning visitors - prioritize likely candidates
             string[] methodNames = new[] 
@@ -801,9 +800,9 @@ namespace CrowdControl.Delegates.Effects.Implementations
         // runtime type name, the later ones the declared type name. The first non-null value wins.
         public static object? GetVisitorBaseStats(Il2Cpp.VisitorSettings visitorSettings)
         {
-            if ((Object)visitorSettings == (Object)null) return null;
+            if (visitorSettings == null) return null;
             
-            Type visitorSettingsType = ((object)visitorSettings).GetType();
+            Type visitorSettingsType = visitorSettings.GetType();
 
             // Try common property names for different visitor types
             string[] possibleNames = new[] 
@@ -823,7 +822,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                     BindingFlags.Public | BindingFlags.Instance);
                 if (prop != null)
                 {
-                    object? statsValue = prop.GetValue((object)visitorSettings);
+                    object? statsValue = prop.GetValue(visitorSettings);
                     if (statsValue != null && statsValue.GetType().Name == "AIStatsSO")
                     {
                         return statsValue;
@@ -839,7 +838,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
             {
                 if (prop.PropertyType.Name == "AIStatsSO")
                 {
-                    object? statsValue = prop.GetValue((object)visitorSettings);
+                    object? statsValue = prop.GetValue(visitorSettings);
                     if (statsValue != null)
                     {
                         return statsValue;
@@ -855,7 +854,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
             {
                 if (field.FieldType.Name == "AIStatsSO")
                 {
-                    object? statsValue = field.GetValue((object)visitorSettings);
+                    object? statsValue = field.GetValue(visitorSettings);
                     if (statsValue != null)
                     {
                         return statsValue;
