@@ -99,11 +99,11 @@ public class KrFont : MelonMod
         var FontsInGame = Resources.FindObjectsOfTypeAll<TMP_FontAsset>();
         // FirstOrDefault yields null when no font has this exact name, and the name log below then
         // throws.
-        TMP_FontAsset KaoziFontInGame = FontsInGame.FirstOrDefault((TMP_FontAsset x) => x.name == "NotoSerifCJKjp-Regular Large v3 SDF");
-        MelonLogger.Msg("CNFont: " + KaoziFontInGame.name);
+        TMP_FontAsset JpFontInGame = FontsInGame.FirstOrDefault((TMP_FontAsset x) => x.name == "NotoSerifCJKjp-Regular Large v3 SDF");
+        MelonLogger.Msg("CNFont: " + JpFontInGame.name);
         // Add does not check for duplicates, so each call appends another entry for the Korean
         // font.
-        KaoziFontInGame.fallbackFontAssetTable.Add(KoFont);
+        JpFontInGame.fallbackFontAssetTable.Add(KoFont);
         
         MelonLogger.Msg("Done!");
         MelonLogger.Msg("----------------------");
@@ -119,11 +119,11 @@ public class KrFont : MelonMod
         TMP_FontAsset KoFont = fontbundle.LoadAsset<TMP_FontAsset>("NotoSansKR-Medium SDF");
 
         var FontsInGame = Resources.FindObjectsOfTypeAll<TMP_FontAsset>();
-        TMP_FontAsset KaoziFontInGame = FontsInGame.FirstOrDefault((TMP_FontAsset x) => x.name == "NotoSerifCJKjp-Regular Large v3 SDF");
+        TMP_FontAsset JpFontInGame = FontsInGame.FirstOrDefault((TMP_FontAsset x) => x.name == "NotoSerifCJKjp-Regular Large v3 SDF");
 
         MelonLogger.Msg("----------------------");
         MelonLogger.Msg("Scene changed... Add fallback font again.");
-        KaoziFontInGame.fallbackFontAssetTable.Add(KoFont);
+        JpFontInGame.fallbackFontAssetTable.Add(KoFont);
 
         MelonLogger.Msg("Done!");
         MelonLogger.Msg("----------------------");

@@ -73,14 +73,14 @@ namespace CrowdControl.Delegates.Effects.Implementations
                         break;
                         
                     case "customers_mad_some":
-                        var allVisitors2 = GetVisitors();
-                        if (allVisitors2.Count == 0)
+                        var allVisitorsMadSome = GetVisitors();
+                        if (allVisitorsMadSome.Count == 0)
                         {
                             return EffectResponse.Failure(request.ID, "No visitors in the park.");
                         }
                         
-                        int madCount = Mathf.Max(1, Mathf.RoundToInt(allVisitors2.Count * 0.3f));
-                        var madSelected = allVisitors2.OrderBy(x => UnityEngine.Random.value).Take(madCount).ToList();
+                        int madCount = Mathf.Max(1, Mathf.RoundToInt(allVisitorsMadSome.Count * 0.3f));
+                        var madSelected = allVisitorsMadSome.OrderBy(x => UnityEngine.Random.value).Take(madCount).ToList();
 
                         foreach (var visitor in madSelected)
                         {
@@ -140,14 +140,14 @@ namespace CrowdControl.Delegates.Effects.Implementations
                         break;
                         
                     case "customers_smelly_some":
-                        var allVisitors3 = GetVisitors();
-                        if (allVisitors3.Count == 0)
+                        var allVisitorsSmellySome = GetVisitors();
+                        if (allVisitorsSmellySome.Count == 0)
                         {
                             return EffectResponse.Failure(request.ID, "No visitors in the park.");
                         }
                         
-                        int smellyCount = Mathf.Max(1, Mathf.RoundToInt(allVisitors3.Count * 0.3f));
-                        var smellySelected = allVisitors3.OrderBy(x => UnityEngine.Random.value).Take(smellyCount).ToList();
+                        int smellyCount = Mathf.Max(1, Mathf.RoundToInt(allVisitorsSmellySome.Count * 0.3f));
+                        var smellySelected = allVisitorsSmellySome.OrderBy(x => UnityEngine.Random.value).Take(smellyCount).ToList();
 
                         foreach (var visitor in smellySelected)
                         {
@@ -177,14 +177,14 @@ namespace CrowdControl.Delegates.Effects.Implementations
                         break;
                         
                     case "clean_customers_random":
-                        var allVisitors4 = GetVisitors();
-                        if (allVisitors4.Count == 0)
+                        var allVisitorsCleanRandom = GetVisitors();
+                        if (allVisitorsCleanRandom.Count == 0)
                         {
                             return EffectResponse.Failure(request.ID, "No visitors in the park.");
                         }
                         
-                        int cleanCount = Mathf.Max(1, Mathf.RoundToInt(allVisitors4.Count * 0.3f));
-                        var cleanSelected = allVisitors4.OrderBy(x => UnityEngine.Random.value).Take(cleanCount).ToList();
+                        int cleanCount = Mathf.Max(1, Mathf.RoundToInt(allVisitorsCleanRandom.Count * 0.3f));
+                        var cleanSelected = allVisitorsCleanRandom.OrderBy(x => UnityEngine.Random.value).Take(cleanCount).ToList();
 
                         foreach (var visitor in cleanSelected)
                         {
@@ -197,19 +197,19 @@ namespace CrowdControl.Delegates.Effects.Implementations
                         break;
                         
                     case "clean_customers_all":
-                        var allVisitors5 = GetVisitors();
-                        if (allVisitors5.Count == 0)
+                        var allVisitorsClean = GetVisitors();
+                        if (allVisitorsClean.Count == 0)
                         {
                             return EffectResponse.Failure(request.ID, "No visitors in the park.");
                         }
 
-                        foreach (var visitor in allVisitors5)
+                        foreach (var visitor in allVisitorsClean)
                         {
                             visitor.Data.HygieneNeed.Value = 1.0f;
                         }
 
-                        NotificationHelper.ShowCustomerMoodChanged(request, "Cleaned", allVisitors5.Count);
-                        CrowdControlMod.Instance.Logger.Msg($"Cleaned all {allVisitors5.Count} visitors");
+                        NotificationHelper.ShowCustomerMoodChanged(request, "Cleaned", allVisitorsClean.Count);
+                        CrowdControlMod.Instance.Logger.Msg($"Cleaned all {allVisitorsClean.Count} visitors");
                         break;
                         
                     default:

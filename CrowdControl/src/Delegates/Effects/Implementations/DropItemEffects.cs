@@ -48,12 +48,12 @@ namespace CrowdControl.Delegates.Effects.Implementations
                 {
                     return EffectResponse.Failure(request.ID, "Malformed effect code.");
                 }
-                var singular = parts[0].ToLowerInvariant();
+                var first = parts[0].ToLowerInvariant();
                 var second = parts[1].ToLowerInvariant();
                 var third = parts.Length > 2 ? parts[2].ToLowerInvariant() : "";
                 int droppedCount = 0;
 
-                if (singular == "drop" && second == "item")
+                if (first == "drop" && second == "item")
                 {
                     var currentIndex = inventorySystem.CurrentIndex;
                     // The current index is bounds-checked, so a negative or out-of-range selection
@@ -89,7 +89,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                         return EffectResponse.Failure(request.ID, "No item to drop.");
                     }
                 }
-                else if (singular == "drop" && second == "all" && third == "items")
+                else if (first == "drop" && second == "all" && third == "items")
                 {
                     var itemsDropped = new List<string>();
                     // This first pass finds occupied slots, so an empty inventory fails before any

@@ -104,9 +104,9 @@ namespace CrowdControl.Delegates.Effects.Implementations
 							// Call some kind of method to clear visitors
 							var removeAllAICommand = new string[] { "eoo", "eop" };
 							MethodInfo? removeAllAIMethod = null;
-							foreach (string commad in removeAllAICommand)
+							foreach (string methodName in removeAllAICommand)
 							{
-								removeAllAIMethod = typeof(AINetManager).GetMethod($"{commad}", BindingFlags.NonPublic | BindingFlags.Instance);
+								removeAllAIMethod = typeof(AINetManager).GetMethod(methodName, BindingFlags.NonPublic | BindingFlags.Instance);
 								if (removeAllAIMethod != null)
 									break;
 							}

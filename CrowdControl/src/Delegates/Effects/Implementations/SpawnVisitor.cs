@@ -264,11 +264,11 @@ namespace CrowdControl.Delegates.Effects.Implementations
                                 // arguments must be exactly (bool, Color). An exception here sends
                                 // the request to the outer catch, which reports failure after the
                                 // visitor already exists.
-                                MethodInfo? degsMethod = characterCustomiser.GetType().GetMethod("fny",
+                                MethodInfo? fnyMethod = characterCustomiser.GetType().GetMethod("fny",
                                     BindingFlags.Public | BindingFlags.Instance);
-                                if (degsMethod != null)
+                                if (fnyMethod != null)
                                 {
-                                    degsMethod.Invoke(characterCustomiser, new object[] { true, Color.blue });
+                                    fnyMethod.Invoke(characterCustomiser, new object[] { true, Color.blue });
                                 }
                             }
 

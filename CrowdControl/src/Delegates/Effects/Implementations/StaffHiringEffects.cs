@@ -597,9 +597,9 @@ namespace CrowdControl.Delegates.Effects.Implementations
                         }
                     }
                 }
-                catch (Exception soEx2)
+                catch (Exception soEx)
                 {
-                    CrowdControlMod.Instance.Logger.Warning($"StaffHiringEffects: StaffGenerationSettingsSO generation failed: {soEx2.Message}");
+                    CrowdControlMod.Instance.Logger.Warning($"StaffHiringEffects: StaffGenerationSettingsSO generation failed: {soEx.Message}");
                 }
 
                 // Find the AIBrainSO for this job type
@@ -607,10 +607,10 @@ namespace CrowdControl.Delegates.Effects.Implementations
                 object? brainSO = null;
                 // Looks up an AIBrainSO for the job type. Only a single-parameter method whose
                 // parameter type equals EStaffJobType exactly is invoked.
-                string[] possibleMethodNames2 = { "ejd", "GetAIBrainSO", "GetAIBrain", "GetStaffAIBrain" };
+                string[] brainMethodNames = { "ejd", "GetAIBrainSO", "GetAIBrain", "GetStaffAIBrain" };
 
                 MethodInfo? brainMethod = null;
-                foreach (string methodName in possibleMethodNames2)
+                foreach (string methodName in brainMethodNames)
                 {
                     brainMethod = staffGenSettings.GetType().GetMethod(methodName, BindingFlags.Public | BindingFlags.Instance);
                     if (brainMethod != null)
@@ -659,11 +659,11 @@ namespace CrowdControl.Delegates.Effects.Implementations
                     // method shapes are accepted: (job type); (job type, nullable stats, bool);
                     // and a parameterless method returning a Dictionary keyed by job type. Names
                     // are tried in list order, and the first non-null result wins.
-                    string[] possibleMethodNames3 = { "eje", "bbhi", "bcuf", "bcug", "bbhm", "bbhn", "bbho", "bbhp", "bbhq", "bbhr", "bbhs",
+                    string[] generateMethodNames = { "eje", "bbhi", "bcuf", "bcug", "bbhm", "bbhn", "bbho", "bbhp", "bbhq", "bbhr", "bbhs",
                         "GenerateStaffData", "CreateStaffData", "GetStaffData" };
 
                     MethodInfo? generateMethod = null;
-                    foreach (string methodName in possibleMethodNames3)
+                    foreach (string methodName in generateMethodNames)
                     {
                         generateMethod = staffGenSettings.GetType().GetMethod(methodName, BindingFlags.Public | BindingFlags.Instance);
                         if (generateMethod != null)
@@ -721,9 +721,9 @@ namespace CrowdControl.Delegates.Effects.Implementations
                                         break;
                                     }
                                 }
-                                catch (Exception innerEx2)
+                                catch (Exception innerEx)
                                 {
-                                    CrowdControlMod.Instance.Logger.Msg($"StaffHiringEffects: Method {methodName} (3 params) failed: {innerEx2.Message}");
+                                    CrowdControlMod.Instance.Logger.Msg($"StaffHiringEffects: Method {methodName} (3 params) failed: {innerEx.Message}");
                                 }
                             }
                             else if (methodParams.Length == 0)
@@ -3396,28 +3396,28 @@ namespace CrowdControl.Delegates.Effects.Implementations
                 }
 
                 // Convert IL2CPP list to C# list
-                System.Collections.Generic.List<object>? hiredStaffList2 = null;
+                System.Collections.Generic.List<object>? hiredStaffEntries = null;
                 // The entries are copied into a managed list once, so the matching loops below do
                 // not re-enumerate the game's list.
-                var hiredIterable2 = hiredStaffObj as System.Collections.IEnumerable;
-                if (hiredIterable2 != null)
+                var hiredStaffEnumerable = hiredStaffObj as System.Collections.IEnumerable;
+                if (hiredStaffEnumerable != null)
                 {
-                    hiredStaffList2 = new System.Collections.Generic.List<object>();
-                    foreach (var item in hiredIterable2)
+                    hiredStaffEntries = new System.Collections.Generic.List<object>();
+                    foreach (var item in hiredStaffEnumerable)
                     {
-                        hiredStaffList2.Add(item);
+                        hiredStaffEntries.Add(item);
                     }
                 }
 
-                if (hiredStaffList2 == null)
+                if (hiredStaffEntries == null)
                 {
                     CrowdControlMod.Instance.Logger.Error("StaffHiringEffects: Could not convert HiredStaff list to enumerable");
                     return;
                 }
 
                 // Log all HiredStaff entries for debugging
-                CrowdControlMod.Instance.Logger.Msg($"StaffHiringEffects: HiredStaff list contains {hiredStaffList2.Count} entries:");
-                foreach (var hired in hiredStaffList2)
+                CrowdControlMod.Instance.Logger.Msg($"StaffHiringEffects: HiredStaff list contains {hiredStaffEntries.Count} entries:");
+                foreach (var hired in hiredStaffEntries)
                 {
                     string name = hired?.GetType().GetProperty("Name")?.GetValue(hired)?.ToString() ?? "Unknown";
                     var staffData = hired?.GetType().GetProperty("StaffData")?.GetValue(hired);
@@ -3430,7 +3430,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                 object? hiredStaffToRemove = null;
                 // The name must match exactly, including case, and the first matching entry wins.
                 // With duplicate names, the earliest entry is fired.
-                foreach (var hired in hiredStaffList2)
+                foreach (var hired in hiredStaffEntries)
                 {
                     string hiredName = hired?.GetType().GetProperty("Name")?.GetValue(hired)?.ToString() ?? "";
                     if (hiredName == staffToRemove.Name)
@@ -3446,7 +3446,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                     // An entry of the brain's job type is fired before the first-entry fallback,
                     // so a job-specific request removes someone of that job.
                     CrowdControlMod.Instance.Logger.Msg($"StaffHiringEffects: No entry named '{staffToRemove.Name}', trying to match by job type: {staffToRemove.JobType}");
-                    foreach (var hired in hiredStaffList2)
+                    foreach (var hired in hiredStaffEntries)
                     {
                         var staffData = hired?.GetType().GetProperty("StaffData")?.GetValue(hired);
                         var hiredJobType = staffData?.GetType().GetProperty("JobType")?.GetValue(staffData);
@@ -3463,9 +3463,9 @@ namespace CrowdControl.Delegates.Effects.Implementations
                 {
                     // The first entry of any job type is fired. A job-specific request can
                     // therefore remove someone of another job, and the warning records both names.
-                    if (hiredStaffList2.Count > 0)
+                    if (hiredStaffEntries.Count > 0)
                     {
-                        hiredStaffToRemove = hiredStaffList2[0];
+                        hiredStaffToRemove = hiredStaffEntries[0];
                         string foundName = hiredStaffToRemove?.GetType().GetProperty("Name")?.GetValue(hiredStaffToRemove)?.ToString() ?? "Unknown";
                         var foundStaffData = hiredStaffToRemove?.GetType().GetProperty("StaffData")?.GetValue(hiredStaffToRemove);
                         string foundJobType = foundStaffData?.GetType().GetProperty("JobType")?.GetValue(foundStaffData)?.ToString() ?? "Unknown";
@@ -3475,7 +3475,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                     {
                         CrowdControlMod.Instance.Logger.Error($"StaffHiringEffects: Could not find HiredStaff for staff member '{staffToRemove.Name}' ({staffToRemove.JobType}) and no staff available to fire. Available entries:");
                         // Log all for debugging
-                        foreach (var hired in hiredStaffList2)
+                        foreach (var hired in hiredStaffEntries)
                         {
                             string hiredName = hired?.GetType().GetProperty("Name")?.GetValue(hired)?.ToString() ?? "Unknown";
                             var staffData = hired?.GetType().GetProperty("StaffData")?.GetValue(hired);
@@ -3504,10 +3504,10 @@ namespace CrowdControl.Delegates.Effects.Implementations
                 CrowdControlMod.Instance.Logger.Msg($"StaffHiringEffects: Before firing - Staff count: {staffCountBefore}, Staff to fire: {staffToFire.StaffInfo.Value.Name} ({staffToFire.StaffInfo.Value.JobType})");
 
                 // Call StaffManager.FireStaff with the Staff object
-                string[] fireMethodNames2 = { "FireStaff", "FireStaffServerRpc", "RemoveStaff", "RemoveStaffServerRpc", "DismissStaff", "DismissStaffServerRpc" };
-                bool fireSuccess2 = false;
+                string[] staffFireMethodNames = { "FireStaff", "FireStaffServerRpc", "RemoveStaff", "RemoveStaffServerRpc", "DismissStaff", "DismissStaffServerRpc" };
+                bool staffFired = false;
 
-                foreach (string methodName in fireMethodNames2)
+                foreach (string methodName in staffFireMethodNames)
                 {
                     MethodInfo? fireMethod = staffMgr.GetType().GetMethod(methodName, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
                     if (fireMethod != null)
@@ -3524,7 +3524,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                             if (staffObj != null && fireParams.Length == 1 && fireParams[0].ParameterType == typeof(Il2Cpp.Staff))
                             {
                                 fireMethod.Invoke(staffMgr, new object[] { staffObj });
-                                fireSuccess2 = true;
+                                staffFired = true;
                                 CrowdControlMod.Instance.Logger.Msg($"StaffHiringEffects: Called {methodName} with Staff object");
                                 break;
                             }
@@ -3532,7 +3532,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                             else if (staffObj == null && staffDataToFire != null && fireParams.Length == 1)
                             {
                                 fireMethod.Invoke(staffMgr, new object[] { staffDataToFire });
-                                fireSuccess2 = true;
+                                staffFired = true;
                                 CrowdControlMod.Instance.Logger.Msg($"StaffHiringEffects: Called {methodName} with staffToFireData");
                                 break;
                             }
@@ -3545,7 +3545,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                 }
 
                 // Also try direct FireStaff call if method search failed
-                if (!fireSuccess2)
+                if (!staffFired)
                 {
                     // This direct call is compiled against StaffManager.FireStaff(Staff). It runs
                     // only when every reflected attempt failed and the data is an Il2Cpp.Staff.
@@ -3555,7 +3555,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                         try
                         {
                             staffMgr.FireStaff(staffObj);
-                            fireSuccess2 = true;
+                            staffFired = true;
                         }
                         catch (Exception directEx)
                         {
@@ -3563,7 +3563,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                         }
                     }
 
-                    if (!fireSuccess2)
+                    if (!staffFired)
                     {
                         CrowdControlMod.Instance.Logger.Error($"StaffHiringEffects: Could not find or call any FireStaff method");
                         // Log available methods for debugging
