@@ -3757,8 +3757,7 @@ namespace CrowdControl.Delegates.Effects.Implementations
                                 // one of another type, does not stop the search.
                                 if (result is StaffStats)
                                 {
-                                    StaffStats stats = (StaffStats)result;
-                                    return stats;
+                                    return (StaffStats)result;
                                 }
                             }
                             catch { }
